@@ -1,0 +1,11 @@
+namespace Cyvovo.Novapoint.Core.Licensing
+{
+    /// <summary>
+    /// How the program is licensed. "undefined" means no mode was given.
+    /// </summary>
+    public enum NovapointLicenseModeEnum
+    {
+        undefined,
+        StandAlone
+    }
+}

@@ -1,0 +1,213 @@
+extern alias professional;
+extern alias viewer;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Cyvovo.Core.Application;
+using Cyvovo.Novapoint.Core;
+using Cyvovo.Novapoint.Core.Licensing;
+using Cyvovo.Novapoint.Tests.Support;
+using log4net.Appender;
+using log4net.Config;
+using Microsoft.Win32;
+using Xunit;
+using Professional = professional::Cyvovo.Novapoint.ApplicationStarter;
+using Viewer = viewer::Cyvovo.Novapoint.ApplicationStarter;
+
+namespace Cyvovo.Novapoint.Tests.Start
+{
+    /// <summary>
+    /// The start of both programs, through ApplicationStarter's own code.
+    /// </summary>
+    [Collection("UI")]
+    public class StartTests : IDisposable
+    {
+        public StartTests()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(Novapoint.RegistryKeyName, false);
+        }
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(Novapoint.RegistryKeyName, false);
+        }
+
+        private static void SetRegistry(string licenseMode, string language, string config)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Novapoint.RegistryKeyName))
+            {
+                key.SetValue("LicenseMode", licenseMode);
+                key.SetValue("Language", language);
+                key.SetValue("CurrentConfig", config);
+            }
+        }
+
+        private static NovapointEnvironment GetEnvironment(Type starter, NovapointCommandLineInterpreter arguments)
+        {
+            MethodInfo method = starter.GetMethod("GetEnvironment", BindingFlags.NonPublic | BindingFlags.Static);
+            return (NovapointEnvironment)method.Invoke(null, new object[] { arguments, "2024" });
+        }
+
+        private static void RunMain(Type starter, params string[] args)
+        {
+            starter.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        }
+
+        [Theory]
+        [InlineData(new string[0], "StandAlone", "no", "Norway")]
+        [InlineData(new[] { "/Language:en" }, "StandAlone", "en", "Norway")]
+        [InlineData(new[] { "-CurrentConfig=Sweden", "/Language:" }, "StandAlone", "no", "Sweden")]
+        public void CommandLineValuesWinOverTheRegistryOneAtATime(string[] args, string licenseMode, string language, string config)
+        {
+            SetRegistry("StandAlone", "no", "Norway");
+
+            NovapointEnvironment environment = GetEnvironment(typeof(Professional), Novapoint.ReadArgs(args));
+
+            Assert.Equal(licenseMode, environment.NovapointLicenseMode.ToString());
+            Assert.Equal(language, environment.Language);
+            Assert.Equal(config, environment.CurrentConfig);
+        }
+
+        [Theory]
+        [InlineData("", "no", "Norway")]
+        [InlineData("StandAlone", "", "Norway")]
+        [InlineData("StandAlone", "no", "")]
+        public void AnyMissingValueGivesNoEnvironment(string licenseMode, string language, string config)
+        {
+            SetRegistry(licenseMode, language, config);
+
+            Assert.Null(GetEnvironment(typeof(Professional), Novapoint.ReadArgs(new string[0])));
+        }
+
+        [Fact]
+        public void NoServerImpliesNoAutoCad()
+        {
+            NovapointCommandLineInterpreter arguments = Novapoint.ReadArgs(new[] { "/NoServer", "/License:StandAlone", "/Language:en", "/CurrentConfig:Norway" });
+
+            NovapointEnvironment environment = GetEnvironment(typeof(Professional), arguments);
+
+            Assert.True(arguments.NoAutoCad);
+            Assert.True(environment.StandAlone);
+        }
+
+        [Fact]
+        public void OnlyAMissingAutoCadLauncherMakesItStandAlone()
+        {
+            string[] args = { "/License:StandAlone", "/Language:en", "/CurrentConfig:Norway" };
+            Assert.True(GetEnvironment(typeof(Professional), Novapoint.ReadArgs(args)).StandAlone);
+
+            File.WriteAllText(NovapointConfiguration.AutoCadLauncher, "");
+            try
+            {
+                Assert.False(GetEnvironment(typeof(Professional), Novapoint.ReadArgs(args)).StandAlone);
+            }
+            finally
+            {
+                File.Delete(NovapointConfiguration.AutoCadLauncher);
+            }
+        }
+
+        [Fact]
+        public void TheViewerIsAlwaysStandAlone()
+        {
+            SetRegistry("", "no", "Norway");
+            File.WriteAllText(NovapointConfiguration.AutoCadLauncher, "");
+            try
+            {
+                NovapointCommandLineInterpreter arguments = Novapoint.ReadArgs(new[] { "/License:undefined" });
+                NovapointEnvironment environment = GetEnvironment(typeof(Viewer), arguments);
+
+                Assert.Equal(NovapointLicenseModeEnum.StandAlone, environment.NovapointLicenseMode);
+                Assert.True(environment.StandAlone);
+                Assert.True(arguments.NoAutoCad);
+            }
+            finally
+            {
+                File.Delete(NovapointConfiguration.AutoCadLauncher);
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(Professional), "No licence is available for NovapointProfessional")]
+        [InlineData(typeof(Viewer), "No licence is available for NovapointViewer")]
+        public void TheRefusedLicenceEndsTheStart(Type starter, string message)
+        {
+            var log = new MemoryAppender();
+            BasicConfigurator.Configure(log);
+            using (var dialogs = new ModalDialogs())
+            {
+                RunMain(starter, "/NoServer", "/License:StandAlone", "/Language:en", "/CurrentConfig:Norway");
+
+                Assert.Contains(dialogs.Seen, text => text.Contains(message));
+            }
+            Assert.EndsWith("shutdown ok", log.GetEvents().Last().RenderedMessage.ToLowerInvariant());
+        }
+
+        [Fact]
+        public void AMissingConfigStartsTheSwitcherWhoseFailureEndsTheProgram()
+        {
+            var log = new MemoryAppender();
+            BasicConfigurator.Configure(log);
+            using (var dialogs = new ModalDialogs())
+            {
+                RunMain(typeof(Professional), "/NoServer", "/License:StandAlone", "/Language:en");
+
+                Assert.Equal(new[] { "Novapoint: " + professional::Cyvovo.Novapoint.Properties.Resources.SetConfigAndRestart }, dialogs.Seen);
+            }
+            Assert.Equal("Canceled from config switcher", log.GetEvents().Last().RenderedMessage);
+        }
+
+        [Fact]
+        public void ASecondCopyIsRefused()
+        {
+            using (var firstCopy = new Mutex(true, "NovapointBase"))
+            using (var dialogs = new ModalDialogs())
+            {
+                RunMain(typeof(Professional), "/License:StandAlone", "/Language:en", "/CurrentConfig:Norway");
+
+                Assert.Equal(new[] { "Novapoint: Novapoint is already running." }, dialogs.Seen);
+            }
+        }
+
+        [Fact]
+        public void StartKeepsTwoOlderMworldLogs()
+        {
+            string log = Path.Combine(Path.GetTempPath(), "mworld.log");
+            File.WriteAllText(log, "newest");
+            File.WriteAllText(log + ".1", "older");
+            File.WriteAllText(log + ".2", "oldest");
+            try
+            {
+                typeof(Professional).GetMethod("SetLogger", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+                Assert.False(File.Exists(log));
+                Assert.Equal("newest", File.ReadAllText(log + ".1"));
+                Assert.Equal("older", File.ReadAllText(log + ".2"));
+            }
+            finally
+            {
+                File.Delete(log + ".1");
+                File.Delete(log + ".2");
+            }
+        }
+
+        [Fact]
+        public void BehindTheLicenceCheckTheMainWindowOpens()
+        {
+            var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
+            var application = new professional::Cyvovo.Novapoint.NovapointProfessional(
+                new NovapointLicense(professional::Cyvovo.Novapoint.NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]), environment);
+
+            Assert.True(application.StartLicensed(new string[0]));
+            using (ApplicationBase.Instance.MainForm)
+            {
+                ApplicationBase.Instance.MainForm.Show();
+                Assert.Equal("Novapoint", ApplicationBase.Instance.MainForm.Text);
+                Assert.True(ApplicationBase.Instance.MainForm.Visible);
+            }
+        }
+    }
+}
