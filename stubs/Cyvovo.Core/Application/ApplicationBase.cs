@@ -3,9 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Cyvovo.Core.Actions;
 using Cyvovo.Core.Application.ApplicationOptions;
+using Cyvovo.Core.Log;
+using Cyvovo.Core.Tools;
 using Cyvovo.Core.UI;
 
 namespace Cyvovo.Core.Application
@@ -16,6 +20,7 @@ namespace Cyvovo.Core.Application
         {
             Title = title;
             Instance = this;
+            ActionCreator = new ActionCreator(ActionManager);
         }
 
         public static ApplicationBase Instance { get; private set; }
@@ -24,6 +29,19 @@ namespace Cyvovo.Core.Application
 
         /// <summary>The main window; made when the application starts, null before.</summary>
         public ApplicationMainForm MainForm { get; private set; }
+
+        public ActionManager ActionManager { get; } = new ActionManager();
+
+        public ActionCreator ActionCreator { get; }
+
+        public ToolManager ToolManager { get; } = new ToolManager();
+
+        public ApplicationConfiguration Configuration { get; } = new ApplicationConfiguration();
+
+        public static IUserLog GetUserLogger(Type type)
+        {
+            return UserLogManager.GetLogger(type);
+        }
 
         /// <summary>The option pages shown by the Options dialog, made anew each time it opens.</summary>
         public IList<Type> OptionsPanelTypes { get; } = new List<Type>();
@@ -48,6 +66,14 @@ namespace Cyvovo.Core.Application
                 return dialog.ShowDialog(MainForm);
             }
         }
+    }
+
+    /// <summary>The files where the application keeps the user's settings and layouts.</summary>
+    public class ApplicationConfiguration
+    {
+        public string SettingsFilename => Path.Combine(EnvironmentBase.UserDataPath, "Settings.xml");
+
+        public string ExplorerViewLayoutFilename => Path.Combine(EnvironmentBase.UserDataPath, "ExplorerViewLayout.xml");
     }
 
     public class ApplicationMainForm : Form
