@@ -288,7 +288,7 @@ namespace Cyvovo.Novapoint.Core.UI
 
         /// <summary>
         /// The state file sits beside the binder file, for example "Road.npbinder" becomes "Road"
-        /// plus TreeState.FileExtension. A null binder gives an empty name.
+        /// plus TreeListState.FileExtension. A null binder gives an empty name.
         /// </summary>
         internal string CreateStateFilenameFromBinder(Core.Binder binder)
         {
@@ -296,7 +296,7 @@ namespace Cyvovo.Novapoint.Core.UI
             if (binder != null)
             {
                 stateFilename = binder.Filename;
-                stateFilename = stateFilename.Replace(".npbinder", TreeState.FileExtension);
+                stateFilename = stateFilename.Replace(".npbinder", ExplorerView.TreeListState.FileExtension);
             }
 
             return stateFilename;

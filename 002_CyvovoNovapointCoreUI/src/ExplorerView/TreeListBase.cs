@@ -154,6 +154,30 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
 
             MouseButtonIsPressed = true;
         }
+
+        /// <summary>
+        /// Ends the press that click-to-rename reads and records where the button was released. A
+        /// release on a row's cell is not recorded, so only there may the rename editor stay open.
+        /// </summary>
+        protected void TreeListBase_MouseUp(object sender, MouseEventArgs e)
+        {
+            MouseButtonIsPressed = false;
+            TreeListHitInfo hitInfo = CalcHitInfo(e.Location);
+            MouseUpHitInfo = hitInfo.HitInfoType == HitInfoType.Cell ? null : hitInfo;
+        }
+
+        /// <summary>
+        /// Runs the default action of the node that was double-clicked.
+        /// </summary>
+        protected void TreeListBase_DoubleClick(object sender, EventArgs e)
+        {
+            TreeListHitInfo hitInfo = CalcHitInfo(PointToClient(Control.MousePosition));
+            if (hitInfo.Node != null)
+            {
+                GetBusinessNode(hitInfo.Node.Id)?.MouseDoubleClick();
+            }
+        }
+
         protected void TreeListBase_KeyDown(object sender, KeyEventArgs e)
         {
             // Suppress printable characters when editing

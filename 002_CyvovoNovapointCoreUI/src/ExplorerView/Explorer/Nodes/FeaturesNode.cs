@@ -77,13 +77,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         {
             // Launch presentations
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.FeaturesNode),
-                ActionIdWindow3D, preserveSelectionListIntegrity: true);
+                ActionIdWindow3D, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.FeaturesNode),
-                ActionIdWindow2D, preserveSelectionListIntegrity: true);
+                ActionIdWindow2D, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.FeaturesNode), 
-                 ActionIdWindowHTMLReport, preserveSelectionListIntegrity: true);
+                 ActionIdWindowHTMLReport, supportsMultiSelect: true);
 
         }
 

@@ -45,36 +45,36 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         {
             // Zoom to...
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode),
-                "Cyvovo.Core.UI.Navigation.ZoomToSelection:ExplorerContextMenu", true, preserveSelectionListIntegrity: true);
+                "Cyvovo.Core.UI.Navigation.ZoomToSelection:ExplorerContextMenu", true, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode),
-                ActionIdWindow3D, preserveSelectionListIntegrity: true);
+                ActionIdWindow3D, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode),
-                ActionIdWindow2D, preserveSelectionListIntegrity: true);
+                ActionIdWindow2D, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode),
-                 ActionIdWindowHTMLReport, preserveSelectionListIntegrity: true);
+                 ActionIdWindowHTMLReport, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode),
-                "-", preserveSelectionListIntegrity: true);
+                "-", supportsMultiSelect: true);
 
             // Rename and the next two actions are registered without
-            // preserveSelectionListIntegrity, unlike the others.
+            // supportsMultiSelect, unlike the others.
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode),
                 "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.RenameTreeNode");
 
-            RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode), "-", preserveSelectionListIntegrity: true);
+            RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriAssociatedFeatureItemNode), "-", supportsMultiSelect: true);
 
             RegisterActionId(typeof(QuadriAssociatedFeatureItemNode),
-               "Cyvovo.Novapoint.BinderActions.ValidateFeature", preserveSelectionListIntegrity: true);
+               "Cyvovo.Novapoint.BinderActions.ValidateFeature", supportsMultiSelect: true);
 
             RegisterActionId(typeof(QuadriAssociatedFeatureItemNode),
                 "Cyvovo.Novapoint.BinderActions.SelectCorrespondingTasks");
             //// Show properties
             RegisterActionId(typeof(QuadriAssociatedFeatureItemNode),
                "Novapoint.Core.UI.PropertyPresentation.PropertyView.ShowProperties");
-            RegisterActionId(typeof(QuadriAssociatedFeatureItemNode), "-", preserveSelectionListIntegrity: true);
+            RegisterActionId(typeof(QuadriAssociatedFeatureItemNode), "-", supportsMultiSelect: true);
 
             RegisterActionId(typeof(QuadriAssociatedFeatureItemNode),
                "Cyvovo.Novapoint.QuadriModelActions.ShowObjectAsJson");

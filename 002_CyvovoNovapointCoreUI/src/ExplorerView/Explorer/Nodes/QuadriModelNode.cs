@@ -381,17 +381,17 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.SetActiveModel", true);
 
             RegisterActionId(obj, "-");
-            RegisterActionId(obj, ActionIdWindow3D, false, showInShortView: true);
-            RegisterActionId(obj, ActionIdWindow2D, false, showInShortView: true);
+            RegisterActionId(obj, ActionIdWindow3D, false, supportsMultiSelect: true);
+            RegisterActionId(obj, ActionIdWindow2D, false, supportsMultiSelect: true);
             RegisterActionId(obj, "Cyvovo.Novapoint.Core.Tools.SelectionByQueryTool");
             RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.SearchForId");
             RegisterActionId(obj, "Cyvovo.Novapoint.ShowTasksOfTypeGroupAction");
             RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.ShowObjectSizes");
-            RegisterActionId(obj, "-", false, showInShortView: true);
+            RegisterActionId(obj, "-", false, supportsMultiSelect: true);
 
             RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.UpgradeModel");
-            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.RemoveModel", false, showInShortView: true);
-            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.UnloadModel", false, showInShortView: true);
+            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.RemoveModel", false, supportsMultiSelect: true);
+            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.UnloadModel", false, supportsMultiSelect: true);
             RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.UpgradeFeatureCatalogOfModel");
 
             RegisterActionId(obj, "-");
@@ -405,9 +405,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             RegisterActionId(obj, "Cyvovo.Novapoint.Tools.AreaOfInterestTool");
             RegisterActionId(obj, "Cyvovo.Novapoint.Tools.AreaOfInterestTool:Edit");
 
-            RegisterActionId(obj, "-", false, showInShortView: true);
-            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.ValidateFeature", false, showInShortView: true);
-            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.ValidateTasks", false, showInShortView: true);
+            RegisterActionId(obj, "-", false, supportsMultiSelect: true);
+            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.ValidateFeature", false, supportsMultiSelect: true);
+            RegisterActionId(obj, "Cyvovo.Novapoint.BinderActions.ValidateTasks", false, supportsMultiSelect: true);
 
             RegisterActionId(obj, "-");
             RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.DeleteAllNonResultObjects");
@@ -441,8 +441,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 RegisterActionId(obj, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugOpenInQMM");
                 RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.EditGDTasksAsJson");
                 RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.EditDataSetAsJson");
-                RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.DiffModelsAsJson", false, showInShortView: true);
-                RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.DiffModelsAsJsonNoStates", false, showInShortView: true);
+                RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.DiffModelsAsJson", false, supportsMultiSelect: true);
+                RegisterActionId(obj, "Cyvovo.Novapoint.QuadriModelActions.DiffModelsAsJsonNoStates", false, supportsMultiSelect: true);
                 RegisterActionId(obj, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugOpenFolderWindowsExplorer");
             }
         }

@@ -35,13 +35,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         {
             // Launch presentations
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriResultFeaturesNode),
-                ActionIdWindow3D, preserveSelectionListIntegrity: true);
+                ActionIdWindow3D, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriResultFeaturesNode),
-                ActionIdWindow2D, preserveSelectionListIntegrity: true);
+                ActionIdWindow2D, supportsMultiSelect: true);
 
             RegisterActionId(typeof(Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes.QuadriResultFeaturesNode),
-                 ActionIdWindowHTMLReport, preserveSelectionListIntegrity: true);
+                 ActionIdWindowHTMLReport, supportsMultiSelect: true);
 
         }
 

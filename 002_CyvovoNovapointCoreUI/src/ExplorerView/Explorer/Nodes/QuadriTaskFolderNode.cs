@@ -365,45 +365,45 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         private static void RegisterActions()
         {
             Type t = typeof(QuadriTaskFolderNode);
-            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.RunTasksAsBatch", multiSelected: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.RunTasksAsBatch", supportsMultiSelect: true);
 
             RegisterActionId(t, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.NewSummaryTask");
             RegisterActionId(t, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.RenameTreeNode");
 
-            RegisterActionId(t, "Cyvovo.Core.UI.EditActions.Delete", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Core.UI.EditActions.Cut", multiSelected: true);
+            RegisterActionId(t, "Cyvovo.Core.UI.EditActions.Delete", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Core.UI.EditActions.Cut", supportsMultiSelect: true);
             RegisterActionId(t, "Cyvovo.Core.UI.EditActions.Paste");
 
-            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.SelectTaskResult", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.SelectTaskInput", multiSelected: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.SelectTaskResult", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.SelectTaskInput", supportsMultiSelect: true);
 
             RegisterActionId(t, "-");
-            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReserveAction", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReserveSelectedItemsOnlyAction", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReleaseAction", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReleaseSelectedItemsOnlyAction", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ShareSelectedAction", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ShareAndReleaseSelectedAction", multiSelected: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReserveAction", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReserveSelectedItemsOnlyAction", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReleaseAction", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ReleaseSelectedItemsOnlyAction", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ShareSelectedAction", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.Core.Server.UI.ServerActions.ShareAndReleaseSelectedAction", supportsMultiSelect: true);
 
             RegisterActionId(t, "-");
             RegisterActionId(t, "Cyvovo.Novapoint.ProcessTemplateHelper.Insert");
             RegisterActionId(t, "Cyvovo.Novapoint.ProcessTemplateHelper.Save");
 
-            RegisterActionId(t, "-", multiSelected: true);
-            RegisterActionId(t, ActionIdWindow3D, multiSelected: true);
-            RegisterActionId(t, ActionIdWindow2D, multiSelected: true);
-            RegisterActionId(t, ActionIdWindowHTMLReport, multiSelected: true);
+            RegisterActionId(t, "-", supportsMultiSelect: true);
+            RegisterActionId(t, ActionIdWindow3D, supportsMultiSelect: true);
+            RegisterActionId(t, ActionIdWindow2D, supportsMultiSelect: true);
+            RegisterActionId(t, ActionIdWindowHTMLReport, supportsMultiSelect: true);
 
 
             RegisterActionId(t, "-");
-            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.CheckForOutdatedTasks", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.BinderActions.ValidateTasks", multiSelected: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.CheckForOutdatedTasks", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.BinderActions.ValidateTasks", supportsMultiSelect: true);
             RegisterActionId(t, "Cyvovo.Novapoint.QuadriModelActions.ShowObjectAsJson");
 
             RegisterActionId(t, "Novapoint.Core.UI.PropertyPresentation.PropertyView.ShowProperties");
 
-            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.UpgradeCorridorTask", multiSelected: true);
-            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.UpgradeNonAlignmentTask", multiSelected: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.UpgradeCorridorTask", supportsMultiSelect: true);
+            RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.UpgradeNonAlignmentTask", supportsMultiSelect: true);
 
 
             if (Novapoint.ShowDeveloperInfo)
@@ -412,8 +412,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 RegisterActionId(t, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugReloadModel");
                 RegisterActionId(t, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugOpenFolderWindowsExplorer");
                 RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.DebugAnalyzeDependencies");
-                RegisterActionId(t, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugSelectShareDependencies", multiSelected: true);
-                RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.DebugCleanupSelfSuccessors", multiSelected: true);
+                RegisterActionId(t, "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugSelectShareDependencies", supportsMultiSelect: true);
+                RegisterActionId(t, "Cyvovo.Novapoint.TaskActions.DebugCleanupSelfSuccessors", supportsMultiSelect: true);
                 RegisterActionId(t, "Cyvovo.Novapoint.QuadriModelActions.EditGDTasksAsJson");
                 RegisterActionId(t, "Cyvovo.Novapoint.QuadriModelActions.EditDataSetAsJson");
             }

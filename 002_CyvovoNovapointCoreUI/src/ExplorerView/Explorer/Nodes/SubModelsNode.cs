@@ -54,9 +54,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
         private static void RegisterActions()
         {
-            RegisterActionId(typeof(SubModelsNode), ActionIdWindow3D, multiSelected: true);
-            RegisterActionId(typeof(SubModelsNode), ActionIdWindow2D, multiSelected: true);
-            RegisterActionId(typeof(SubModelsNode), ActionIdWindowHTMLReport, multiSelected: true);
+            RegisterActionId(typeof(SubModelsNode), ActionIdWindow3D, supportsMultiSelect: true);
+            RegisterActionId(typeof(SubModelsNode), ActionIdWindow2D, supportsMultiSelect: true);
+            RegisterActionId(typeof(SubModelsNode), ActionIdWindowHTMLReport, supportsMultiSelect: true);
         }
 
         private void RegisterEvents()
