@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Cyvovo.Core.Actions;
 using Cyvovo.Core.Application.ApplicationOptions;
 using Cyvovo.Core.Log;
+using Cyvovo.Core.Model;
 using Cyvovo.Core.Tools;
 using Cyvovo.Core.UI;
 
@@ -24,6 +25,8 @@ namespace Cyvovo.Core.Application
         }
 
         public static ApplicationBase Instance { get; private set; }
+
+        public static DataManager DataManager { get; } = new DataManager();
 
         public string Title { get; }
 
