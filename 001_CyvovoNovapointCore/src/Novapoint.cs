@@ -39,6 +39,17 @@ namespace Cyvovo.Novapoint
 
         public NovapointEnvironment Environment { get; }
 
+        /// <summary>The binder the user works in, or null.</summary>
+        public static Core.Binder CurrentBinder => DataManager.CurrentModelSet as Core.Binder;
+
+        /// <summary>Shows developer columns, tool tips and actions.</summary>
+        public static bool ShowDeveloperInfo => Properties.Settings.Default.ShowDeveloperInfo;
+
+        public static bool ShowToolTipModelExplorer => Properties.Settings.Default.ShowToolTipModelExplorer;
+
+        /// <summary>The task types the application knows.</summary>
+        public static TaskPerformerRegistry TaskPerformerRegistry => TaskPerformerRegistry.Default;
+
         public static NovapointCommandLineInterpreter ReadArgs(string[] args)
         {
             return new NovapointCommandLineInterpreter(args);
@@ -108,7 +119,30 @@ namespace Cyvovo.Novapoint
             OptionsPanelTypes.Add(typeof(ExternalProgramsPanel));
             OptionsPanelTypes.Add(typeof(CrashReportOptionsPanel));
             AddViews();
+
+            string binderFileName = ReadArgs(args).BinderFileName;
+            if (binderFileName != null)
+            {
+                OpenBinder(binderFileName);
+            }
             return true;
+        }
+
+        /// <summary>
+        /// Reads the binder and its models and makes it the current model set; says so when the
+        /// binder cannot be read.
+        /// </summary>
+        public void OpenBinder(string fileName)
+        {
+            try
+            {
+                DataManager.CurrentModelSet = Core.Binder.Load(fileName);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Xml.XmlException)
+            {
+                m_Log.Error("The binder " + fileName + " could not be read", e);
+                MessageBox.Show(MainForm, e.Message, Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>Adds the program's views to the main window.</summary>

@@ -39,6 +39,12 @@ namespace Cyvovo.Novapoint.Tests.Model
 
         public static Binder Load(string road = Road)
         {
+            return Binder.Load(Write(road));
+        }
+
+        /// <summary>Writes the files and returns the binder's file name.</summary>
+        public static string Write(string road = Road)
+        {
             string folder = Path.Combine(Path.GetTempPath(), "model-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "Road.npmodel"), road);
@@ -48,7 +54,7 @@ namespace Cyvovo.Novapoint.Tests.Model
   <Model File='Missing.npmodel'/>
   <Model File='Broken.npmodel'/>
 </Binder>");
-            return Binder.Load(Path.Combine(folder, "Project.npbinder"));
+            return Path.Combine(folder, "Project.npbinder");
         }
 
         public static QuadriTaskType Task(this QuadriModel model, int id)

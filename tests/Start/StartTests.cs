@@ -195,15 +195,16 @@ namespace Cyvovo.Novapoint.Tests.Start
         }
 
         [Fact]
-        public void BehindTheLicenceCheckTheMainWindowOpens()
+        public void BehindTheLicenceCheckTheMainWindowOpensWithTheBinderOfTheCommandLine()
         {
             var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
             var application = new professional::Cyvovo.Novapoint.NovapointProfessional(
                 new NovapointLicense(professional::Cyvovo.Novapoint.NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]), environment);
 
-            Assert.True(application.StartLicensed(new string[0]));
+            Assert.True(application.StartLicensed(new[] { "/NoServer", Model.ModelFiles.Write() }));
             using (ApplicationBase.Instance.MainForm)
             {
+                Assert.Equal("Project", Novapoint.CurrentBinder.Name);
                 ApplicationBase.Instance.MainForm.Show();
                 Assert.Equal("Novapoint", ApplicationBase.Instance.MainForm.Text);
                 Assert.True(ApplicationBase.Instance.MainForm.Visible);

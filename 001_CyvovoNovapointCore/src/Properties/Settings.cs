@@ -27,5 +27,23 @@ namespace Cyvovo.Novapoint.Properties
             get => (bool)this["MarkDirtyObjectsIfReadOnly"];
             set => this["MarkDirtyObjectsIfReadOnly"] = value;
         }
+
+        [UserScopedSettingAttribute()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValueAttribute("False")]
+        public bool ShowDeveloperInfo
+        {
+            get => (bool)this["ShowDeveloperInfo"];
+            set => this["ShowDeveloperInfo"] = value;
+        }
+
+        [UserScopedSettingAttribute()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValueAttribute("True")]
+        public bool ShowToolTipModelExplorer
+        {
+            get => (bool)this["ShowToolTipModelExplorer"];
+            set => this["ShowToolTipModelExplorer"] = value;
+        }
     }
 }
