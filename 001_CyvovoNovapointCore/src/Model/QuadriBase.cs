@@ -37,7 +37,9 @@ namespace Cyvovo.Novapoint.Core
         Added,
         Modified,
         Reserved,
-        ReadOnly
+        ReadOnly,
+        OutOfAlignment,
+        OutOfTask
     }
 
     public enum QuadriModelCategory

@@ -41,6 +41,8 @@ namespace Cyvovo.Core.Application
 
         public ApplicationConfiguration Configuration { get; } = new ApplicationConfiguration();
 
+        public ObjectInfoProvider ObjectInfoProvider { get; } = new ObjectInfoProvider();
+
         public static IUserLog GetUserLogger(Type type)
         {
             return UserLogManager.GetLogger(type);

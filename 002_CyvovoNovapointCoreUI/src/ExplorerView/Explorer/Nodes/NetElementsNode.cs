@@ -4,12 +4,12 @@ using System.ComponentModel;
 using System.Linq;
 using Cyvovo.Core.Application;
 using Cyvovo.Core.Model;
-using Cyvovo.Core.UI.ExplorerView;
-using Cyvovo.Core.UI.Selection;
+using Cyvovo.Novapoint.Core.UI.ExplorerView;
+using Cyvovo.Core.Selection;
 using Cyvovo.Core.UI.Utils;
-using Cyvovo.Beldalio.Core;
+using Cyvovo.Novapoint.Core;
 
-namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
+namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 {
     /// <summary>
     /// Explorer node whose tag is the IQuery listing the network elements of one model or submodel;

@@ -4,11 +4,11 @@ using System.ComponentModel;
 using System.Linq;
 using Cyvovo.Core.Application;
 using Cyvovo.Core.Model;
-using Cyvovo.Core.UI.ExplorerView;
+using Cyvovo.Novapoint.Core.UI.ExplorerView;
 using Cyvovo.Core.UI.Utils;
-using Cyvovo.Beldalio.Core;
+using Cyvovo.Novapoint.Core;
 
-namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
+namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 {
     /// <summary>
     /// Tree node for a single link or node; its tag is the QuadriNetElementItem shown.
@@ -295,27 +295,27 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
 
             RegisterActionId(typeof(QuadriNetElementItemNode), "-", false, true, null); // Separator
 
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.Core.UI.ExplorerView.VirtualExplorerTreeList.RenameTreeNode", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.RenameTreeNode", false, false, null);
             RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Core.UI.EditActions.Delete", false, true, null);
             RegisterActionId(typeof(QuadriNetElementItemNode), "-", false, true, null); // Separator
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.BinderActions.ValidateFeature", false, true, null);
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.BinderActions.SelectCorrespondingTasks", false, false, null);
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.QuadriModelActions.SelectConnectedFeatures", false, false, null);
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Beldalio.Core.UI.PropertyPresentation.PropertyView.ShowProperties", false, false, null);
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.TaskActions.UpgradeCorridorTask", false, true, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.BinderActions.ValidateFeature", false, true, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.BinderActions.SelectCorrespondingTasks", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.QuadriModelActions.SelectConnectedFeatures", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Novapoint.Core.UI.PropertyPresentation.PropertyView.ShowProperties", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.TaskActions.UpgradeCorridorTask", false, true, null);
 
             RegisterActionId(typeof(QuadriNetElementItemNode), "-", false, true, null); // Separator
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.QuadriModelActions.ShowObjectAsJson", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.QuadriModelActions.ShowObjectAsJson", false, false, null);
 
             // The entries below are added only when developer info is enabled at the moment the
             // static constructor runs; changing the flag later has no effect on this type.
-            if (!Beldalio.ShowDeveloperInfo)
+            if (!Novapoint.ShowDeveloperInfo)
                 return;
 
             RegisterActionId(typeof(QuadriNetElementItemNode), "-", false, true, null); // Separator
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugDeleteLocationalAttributesOnRefLinks", false, true, null);
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.QuadriModelActions.EditGDTasksAsJson", false, false, null);
-            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Beldalio.QuadriModelActions.EditDataSetAsJson", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugDeleteLocationalAttributesOnRefLinks", false, true, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.QuadriModelActions.EditGDTasksAsJson", false, false, null);
+            RegisterActionId(typeof(QuadriNetElementItemNode), "Cyvovo.Novapoint.QuadriModelActions.EditDataSetAsJson", false, false, null);
 
         }
 

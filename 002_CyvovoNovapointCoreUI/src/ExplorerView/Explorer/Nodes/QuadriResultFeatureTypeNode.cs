@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Cyvovo.Core.Application;
-using Cyvovo.Core.UI.ExplorerView;
+using Cyvovo.Novapoint.Core.UI.ExplorerView;
 using Cyvovo.Core.UI.Utils;
-using Cyvovo.Beldalio.Core;
+using Cyvovo.Novapoint.Core;
 
-namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
+namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 {
     /// <summary>
     /// Task result node for one feature type; its tag is a tuple of the feature type and the
@@ -197,7 +197,7 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
                 // Read-only features are forced non-dirty unless the setting marks them too. The
                 // project is queried on every call, so the error icon shows whenever any feature
                 // of this type is dirty.
-                bool forceReadOnlyIfNotAllowedToEdit = !Cyvovo.Beldalio.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
+                bool forceReadOnlyIfNotAllowedToEdit = !Cyvovo.Novapoint.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
                 var dirtyFeatures = FeatureType.Project.GetFeatureTypesWithDirtyFeatures(forceReadOnlyIfNotAllowedToEdit);
                 return dirtyFeatures.Contains(FeatureType.FeatureTypeId) ? ImageFeatureTypeError : ImageFeatureType;
             }

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Cyvovo.Core.UI.Selection;
+using Cyvovo.Core.Selection;
 using Cyvovo.Core.Model;
-using Cyvovo.Beldalio.Core;
+using Cyvovo.Novapoint.Core;
 using Cyvovo.Core.Application;
 
-namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
+namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 {
    /// <summary>
    /// Tree node for one task's query result: children group the selection's features by feature
@@ -104,9 +104,9 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
                for (int i = 0; i < m_featureSet.Count; i++)
                {
                   QuadriFeatureItem featureItem = m_featureSet.GetItem(i);
-                  // Measure features are left out of the grouping, so no child node is made for a
-                  // measure type.
-                  if (featureItem.FeatureType.Category != QuadriFeatureTypeCategory.NOQFT_CATEGORY_MEASURE)
+                  // Unit features are left out of the grouping, so no child node is made for a
+                  // unit type.
+                  if (featureItem.FeatureType.Category != QuadriFeatureTypeCategory.Unit)
                   {
                      // The first feature of a type creates that type's set from the project's
                      // empty set; later features of the same type are appended to it.
@@ -123,7 +123,7 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
                   }
                }
 
-               // If every feature was a measure, no child nodes are added and the list stays
+               // If every feature was of a unit type, no child nodes are added and the list stays
                // empty.
                if (lFeatureTypeAndFeatures.Count > 0)
                {
@@ -147,9 +147,9 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
          QuadriFeatureTypeItem lFeatureTypeItem = newItem as QuadriFeatureTypeItem;
          if (lFeatureTypeItem != null)
          {
-            // Measure types are ignored here too, so added children match the grouping in
+            // Unit types are ignored here too, so added children match the grouping in
             // GetChildren.
-            if (lFeatureTypeItem.Category == QuadriFeatureTypeCategory.NOQFT_CATEGORY_MEASURE) return;
+            if (lFeatureTypeItem.Category == QuadriFeatureTypeCategory.Unit) return;
 
             QuadriFeatureTypeNode lNode = new QuadriFeatureTypeNode(newItem, this.Owner);
             m_Children.Add(lNode);
@@ -181,7 +181,7 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
             {
                // Proxy features are counted only when developer info is shown; otherwise they are
                // left out of the number.
-               if (!Beldalio.ShowDeveloperInfo)
+               if (!Novapoint.ShowDeveloperInfo)
                   return lSet.GetNumberOfNonProxyFeatures();
                return lSet.Count;
             }

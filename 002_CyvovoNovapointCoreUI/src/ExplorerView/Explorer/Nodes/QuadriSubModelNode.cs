@@ -2,14 +2,13 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 
-using Cyvovo.Core.UI.Selection;
+using Cyvovo.Core.Selection;
 using Cyvovo.Core.Application;
 using Cyvovo.Core.Model;
-using Cyvovo.Beldalio.Core.Features.Buildings;
 using Cyvovo.Core.UI.Utils;
-using Cyvovo.Beldalio.Core;
+using Cyvovo.Novapoint.Core;
 
-namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
+namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 {
     /// <summary>
     /// Tree node for one sub-model: it has Features and Net Elements children, and its icon
@@ -50,13 +49,13 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
       }
       private void RegisterEventHandlers()
       {
-         Binder binder = (Binder)Beldalio.CurrentBinder;
+         Binder binder = (Binder)Novapoint.CurrentBinder;
          if (binder != null) binder.ActiveModelChanged += ActiveModelChanged;
       }
 
       private void UnRegisterEventHandlers()
       {
-         Binder binder = (Binder)Beldalio.CurrentBinder;
+         Binder binder = (Binder)Novapoint.CurrentBinder;
          if (binder != null) binder.ActiveModelChanged -= ActiveModelChanged;
       }
       private void Model_TaskModelReloaded(object sender, EventArgs e)
@@ -191,20 +190,20 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
       
       private void GenerateChildren()
       {
-         Guid QuadriSubModelGUID = new Guid(SubModel.GUID);
+         Guid QuadriSubModelGUID = SubModel.GUID;
 
          // Which children exist depends on the owner's view settings when they are generated; a
          // later change to the settings only shows after RefreshChildren.
          if (Owner.ViewSettings.ShowFeatures)
          {
-            QuadriSubModelQuery lQuery = new QuadriSubModelQuery(new QuadriFeatureQuery() { SelectAll = true }, SubModel.GUID, SubModel.Model.ModelId);
+            QuadriSubModelQuery lQuery = new QuadriSubModelQuery(new QuadriFeatureQuery(SubModel.Model.ModelId) { SelectAll = true }, SubModel.GUID, SubModel.Model.ModelId);
             featuresNode = new FeaturesNode(lQuery, this.Owner);
             m_Children.Add(featuresNode);
          }
        
          if (Owner.ViewSettings.ShowNetElements)
          {
-            QuadriNetElementQuery lNetQuery = new QuadriNetElementQuery();
+            QuadriNetElementQuery lNetQuery = new QuadriNetElementQuery(SubModel.Model.ModelId);
             lNetQuery.SelectAll = true;
             QuadriSubModelQuery GeoQuery = new QuadriSubModelQuery(lNetQuery, SubModel.GUID, SubModel.Model.ModelId);
             NetElementsNode lNetNode = new NetElementsNode(GeoQuery, this.Owner);
@@ -245,17 +244,17 @@ namespace Cyvovo.Beldalio.Core.UI.ExplorerView.Explorer.Nodes
             string path = QuadriSubModelNode.ImageQuadriModel;
             switch (SubModel.Model.Category)
             {
-               case QuadriModelCategory.NOQMC_MAIN:
+               case QuadriModelCategory.Normal:
                   path = QuadriSubModelNode.ImageQuadriModel;
                   break;
-               case QuadriModelCategory.NOQMC_SHARED:
+               case QuadriModelCategory.Server:
                   IModel lActiveModel = ApplicationBase.DataManager.ActiveModel;
                   // A shared model uses the active icon only while it is the active model;
                   // otherwise it uses the inactive variant.
                   path = lActiveModel == SubModel ? QuadriSubModelNode.ImageQuadriModelShared :
                      QuadriSubModelNode.ImageQuadriModelSharedInactive;
                   break;
-               case QuadriModelCategory.NOQMC_INCLUDED:
+               case QuadriModelCategory.Reference:
                   path = QuadriSubModelNode.ImageQuadriModelReference;
                   break;
             }
