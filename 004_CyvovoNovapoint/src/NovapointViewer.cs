@@ -1,5 +1,6 @@
 using Cyvovo.Novapoint.Core;
 using Cyvovo.Novapoint.Core.Licensing;
+using Cyvovo.Novapoint.Core.UI;
 
 namespace Cyvovo.Novapoint
 {
@@ -13,6 +14,14 @@ namespace Cyvovo.Novapoint
         public NovapointViewer(NovapointLicense license, NovapointEnvironment environment)
             : base(license, environment, Properties.Resources.NovapointViewerTitle)
         {
+        }
+
+        /// <summary>The Model Explorer, with its plug-ins.</summary>
+        protected override void AddViews()
+        {
+            var modelExplorer = new ModelExplorerView();
+            modelExplorer.InitializePlugins();
+            AddView(modelExplorer);
         }
     }
 }

@@ -21,6 +21,7 @@ namespace Cyvovo.Core.Application
         {
             Title = title;
             Instance = this;
+            Directory.CreateDirectory(EnvironmentBase.UserDataPath);
             ActionCreator = new ActionCreator(ActionManager);
         }
 
@@ -76,7 +77,7 @@ namespace Cyvovo.Core.Application
     /// <summary>The files where the application keeps the user's settings and layouts.</summary>
     public class ApplicationConfiguration
     {
-        public string SettingsFilename => Path.Combine(EnvironmentBase.UserDataPath, "Settings.xml");
+        public string SettingsFilename => Path.Combine(EnvironmentBase.UserDataPath, "UserSettings.xml");
 
         public string ExplorerViewLayoutFilename => Path.Combine(EnvironmentBase.UserDataPath, "ExplorerViewLayout.xml");
     }
