@@ -24,9 +24,9 @@ namespace DevExpress.XtraTreeList
     /// <summary>
     /// A tree list in virtual mode. Setting DataSource (or ForceInitialize) asks
     /// VirtualTreeGetChildNodes once with e.Node = DataSource for the top level; a node's own
-    /// children are asked, with e.Node = its row object, the first time it is expanded. Until
-    /// then the node shows an expand button; if no children come back the button goes. When
-    /// e.Children is an IBindingList, its changes add and remove child nodes in place.
+    /// children are asked, with e.Node = its row object, once the node is shown (its parent
+    /// expanded), so it shows an expand button only when it has children. When e.Children is an
+    /// IBindingList, its changes add and remove child nodes in place.
     /// </summary>
     public partial class TreeList : Control, ISupportInitialize
     {
@@ -392,7 +392,19 @@ namespace DevExpress.XtraTreeList
             owner.Nodes.SortNeeded = true;
             EndSelection();
             OnNodesAdded(created);
+            if (owner.ExpandedCore)
+                RequestChildren(created);
             OnStructureChanged();
+        }
+
+        /// <summary>Asks for the children of shown nodes that have not been asked yet.</summary>
+        private void RequestChildren(IEnumerable<TreeListNode> shownNodes)
+        {
+            foreach (TreeListNode node in shownNodes.ToList())
+            {
+                if (node.TreeList == this && !node.ChildrenRequested)
+                    RequestChildren(node);
+            }
         }
 
         private TreeListNode CreateNode(TreeListNode parent, object row)
@@ -498,6 +510,7 @@ namespace DevExpress.XtraTreeList
                 }
                 BeforeExpand?.Invoke(this, new BeforeExpandEventArgs(node));
                 node.ExpandedCore = true;
+                RequestChildren(node.Nodes.Items);
                 OnStructureChanged();
                 AfterExpand?.Invoke(this, new NodeEventArgs(node));
             }

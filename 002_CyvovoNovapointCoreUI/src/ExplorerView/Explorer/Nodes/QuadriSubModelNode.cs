@@ -148,7 +148,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       {
          get
          {
-            return SubModel == ApplicationBase.DataManager.ActiveModel;
+            return SubModel.Model == ApplicationBase.DataManager.ActiveModel;
          }
       }
 
