@@ -1,4 +1,5 @@
-// Stand-in for the DevExpress toggle switch, built on a WinForms check box.
+// Stand-in for the DevExpress toggle switch, built on a WinForms check box shown as a button: it
+// shows Properties.OnText or OffText and raises Toggled when IsOn changes.
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -10,8 +11,13 @@ namespace DevExpress.XtraEditors
         public ToggleSwitch()
         {
             Appearance = Appearance.Button;
+            TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             Properties = new ToggleSwitchProperties(this);
-            CheckedChanged += (s, e) => Toggled?.Invoke(this, EventArgs.Empty);
+            CheckedChanged += (s, e) =>
+            {
+                UpdateText();
+                Toggled?.Invoke(this, EventArgs.Empty);
+            };
         }
 
         public event EventHandler Toggled;
@@ -23,20 +29,43 @@ namespace DevExpress.XtraEditors
         }
 
         public ToggleSwitchProperties Properties { get; }
+
+        internal void UpdateText()
+        {
+            Text = IsOn ? Properties.OnText : Properties.OffText;
+        }
     }
 
     public class ToggleSwitchProperties : ISupportInitialize
     {
         private readonly ToggleSwitch m_Owner;
+        private string m_OnText;
+        private string m_OffText;
 
         internal ToggleSwitchProperties(ToggleSwitch owner)
         {
             m_Owner = owner;
         }
 
-        public string OnText { get; set; }
+        public string OnText
+        {
+            get => m_OnText;
+            set
+            {
+                m_OnText = value;
+                m_Owner.UpdateText();
+            }
+        }
 
-        public string OffText { get; set; }
+        public string OffText
+        {
+            get => m_OffText;
+            set
+            {
+                m_OffText = value;
+                m_Owner.UpdateText();
+            }
+        }
 
         public void BeginInit()
         {
@@ -44,6 +73,7 @@ namespace DevExpress.XtraEditors
 
         public void EndInit()
         {
+            m_Owner.UpdateText();
         }
     }
 }

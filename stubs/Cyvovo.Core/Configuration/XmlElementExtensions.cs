@@ -1,4 +1,5 @@
-// Stand-in for the maker's XML helpers used when reading configuration files.
+// Stand-in for the maker's XML helpers used when reading configuration files: child elements by
+// tag name (direct children only, no namespaces).
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -12,6 +13,10 @@ namespace Cyvovo.Core.Configuration
             return element.ChildNodes.OfType<XmlElement>().Where(e => e.Name == tagName);
         }
 
+        /// <summary>
+        /// The first child element with the tag name, or null. A mandatory element that is missing
+        /// throws XmlException.
+        /// </summary>
         public static XmlElement SelectSingleChildElement(this XmlElement element, string tagName, bool mandatory)
         {
             XmlElement child = element.SelectChildElements(tagName).FirstOrDefault();

@@ -1,13 +1,18 @@
-// Stand-in for the maker's model description (a feature catalogue: name and version).
+// Stand-in for the maker's model description: a feature catalogue (or data model standard) by name
+// and version. Its plain XML form, as upgrade scripts carry it:
+//   <ModelInfo><Name>NVDB</Name><Version>2.13</Version></ModelInfo>
+// Two descriptions are compatible when the names match (case ignored) and the versions are equal.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Cyvovo.Core.Configuration;
 
 namespace Cyvovo.Core.Model
 {
     public class ModelInfo
     {
-        public ModelInfo(string name, string version)
+        private ModelInfo(string name, string version)
         {
             Name = name;
             Version = version;
@@ -19,9 +24,11 @@ namespace Cyvovo.Core.Model
 
         public static ModelInfo CreateFromXml(XmlElement element)
         {
-            return new ModelInfo(element.GetAttribute("Name"), element.GetAttribute("Version"));
+            if (element == null) throw new ArgumentNullException(nameof(element));
+            return new ModelInfo(element.GetTextOfRequiredChildElement("Name"), element.GetTextOfRequiredChildElement("Version"));
         }
 
+        /// <summary>The name, followed by the version when <paramref name="withVersion"/> is set.</summary>
         public string ToString(bool withVersion)
         {
             return withVersion ? Name + " " + Version : Name;
@@ -29,7 +36,7 @@ namespace Cyvovo.Core.Model
 
         public bool IsCompatible(IEnumerable<ModelInfo> others)
         {
-            return others.Any(o => o.Name == Name && o.Version == Version);
+            return others.Any(o => string.Equals(o.Name, Name, StringComparison.OrdinalIgnoreCase) && o.Version == Version);
         }
     }
 }

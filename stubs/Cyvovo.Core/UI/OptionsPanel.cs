@@ -1,4 +1,6 @@
-// Stand-in for the maker's options framework: the base of a page in the Options dialog.
+// Stand-in for the maker's options framework: the base of a page in the Options dialog. A page
+// edits its AppSettings; the dialog lists it by MenuText and HeaderText, shows HeaderText and
+// HeaderIcon above it, and saves (OK) or reloads (Cancel) the settings.
 using System.Configuration;
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's message box: the WinForms one.
+// Stand-in for the maker's message box (the WinForms one) and its owner-window helper.
 using System.Windows.Forms;
 
 namespace Cyvovo.Core.UI
@@ -18,7 +18,7 @@ namespace Cyvovo.Core.UI
 
     public static class ControlExtensions
     {
-        /// <summary>The form that owns the control's form, if any.</summary>
+        /// <summary>The form that owns the control's form, or null when it has no owner.</summary>
         public static Form GetOwnerWindow(this Control control)
         {
             return control.FindForm()?.Owner;
