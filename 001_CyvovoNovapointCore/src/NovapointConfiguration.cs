@@ -1,5 +1,6 @@
 using System.IO;
 using Cyvovo.Core.Application;
+using Cyvovo.Novapoint.Core.Settings;
 
 namespace Cyvovo.Novapoint.Core
 {
@@ -12,6 +13,15 @@ namespace Cyvovo.Novapoint.Core
         /// <summary>The program that starts AutoCAD with the product loaded, in the program's folder.</summary>
         public static string AutoCadLauncher => Path.Combine(EnvironmentBase.AppPath, "NovapointAcadLauncher.exe");
 
-        public static bool IsSendCrashReportsEnabled { get; set; }
+        /// <summary>The user's choice to send crash reports, stored at once and kept across restarts.</summary>
+        public static bool IsSendCrashReportsEnabled
+        {
+            get => CrashReportSettings.Default.SendCrashReports;
+            set
+            {
+                CrashReportSettings.Default.SendCrashReports = value;
+                CrashReportSettings.Default.Save();
+            }
+        }
     }
 }
