@@ -230,11 +230,12 @@ namespace Cyvovo.Novapoint.Core
                 builder.Append(path.Substring(start, startToken - start));
 
                 int endToken = path.IndexOf('$', startToken + 1);
-                // A lone '$' with no partner ends the scan. The text from that '$' onward is then
-                // appended unchanged by the tail append below, so nothing is lost.
+                // A lone '$' with no partner ends the scan. start moves to that '$', so the tail
+                // append below adds the text from it onward once, unchanged.
                 if (endToken == -1)
                 {
                     s_Log.Warn("Incomplete environmental variable: " + path);
+                    start = startToken;
                     break;
                 }
 

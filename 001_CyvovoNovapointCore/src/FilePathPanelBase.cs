@@ -82,7 +82,6 @@ namespace Cyvovo.Novapoint.Core
 		{
 			DataGrid.AutoGenerateColumns = false;
 			DataGrid.AutoSize = true;
-			DataGrid.DataSource = BindingSource;
 			DataGridViewColumn column;
 			column = new DataGridViewTextBoxColumn
 			{
@@ -101,6 +100,9 @@ namespace Cyvovo.Novapoint.Core
 			};
 
 			DataGrid.Columns.Add(column);
+			// Bound only once both columns exist: Mono makes a cell current as soon as a bound grid gets
+			// a column, and CurrentCellChanged places the "..." button against column 1.
+			DataGrid.DataSource = BindingSource;
 			DataGrid.Dock = DockStyle.Fill;
 		}
 

@@ -59,8 +59,8 @@ namespace Cyvovo.Novapoint.Core
         {
             get
             {
-                // The output order is the row order. On Windows the separator is ';', which is the
-                // same character the setter splits on.
+                // The output order is the row order. The separator (';' on Windows, ':' under
+                // Mono on Linux) is the one the setter and FilePathHelper.TranslatePaths split on.
                 return string.Join(Path.PathSeparator.ToString(),
                                    m_FilePaths.Select(item => item.Path));
             }
@@ -70,7 +70,7 @@ namespace Cyvovo.Novapoint.Core
                 
                 // Empty entries are dropped, so "a;;b" yields two rows. The value must not be
                 // null, since Split is called on it.
-                foreach (var path in value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (var path in value.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
                     m_FilePaths.Add(new PathGridViewItem { Path = path });
 
                 UpdatePathListView();
@@ -273,6 +273,7 @@ namespace Cyvovo.Novapoint.Core
             {
                 m_FilePaths.RemoveAt(rowIndex);
                 m_PathGridView.Refresh();
+                UpdatePathListView();
             }
         }
 
@@ -383,6 +384,7 @@ namespace Cyvovo.Novapoint.Core
 
             (m_FilePaths[row1], m_FilePaths[row2]) = (m_FilePaths[row2], m_FilePaths[row1]);
             m_PathGridView.Refresh();
+            UpdatePathListView();
         }
 
         // Binds to grid view directly
