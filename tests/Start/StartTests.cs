@@ -2,6 +2,7 @@ extern alias professional;
 extern alias viewer;
 
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -144,6 +145,46 @@ namespace Cyvovo.Novapoint.Tests.Start
                 Assert.Contains(dialogs.Seen, text => text.Contains(message));
             }
             Assert.EndsWith("shutdown ok", log.GetEvents().Last().RenderedMessage.ToLowerInvariant());
+        }
+
+        [Theory]
+        [InlineData("003_CyvovoNovapoint", "Novapoint", "Novapoint")]
+        [InlineData("004_CyvovoNovapoint", "NovapointViewer", "Novapoint Viewer")]
+        public void TheProgramSetsItsLogUpSaysNoLicenceIsAvailableAndEnds(string folder, string program, string title)
+        {
+            string directory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", folder, "bin", "Debug", "net48"));
+            var startInfo = new ProcessStartInfo("mono", program + ".exe /NoServer /License:StandAlone /Language:en /CurrentConfig:Norway")
+            {
+                WorkingDirectory = directory,
+                UseShellExecute = false
+            };
+            string[] windowsBefore = WindowsNamed(title);
+            using (Process process = Process.Start(startInfo))
+            {
+                // The licence message waits for OK.
+                string window = null;
+                for (int i = 0; i < 300 && window == null; i++)
+                {
+                    Thread.Sleep(100);
+                    window = WindowsNamed(title).Except(windowsBefore).FirstOrDefault();
+                }
+                Process.Start("xdotool", "key --window " + window + " Return").WaitForExit();
+
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal(0, process.ExitCode);
+            }
+            string[] log = File.ReadAllLines(Path.Combine(directory, program + ".log"));
+            Assert.EndsWith("Setup logger with " + Path.Combine(directory, "log4net.config"), log.First());
+            Assert.Contains(log, line => line.Contains("ERROR") && line.Contains("No licence is available for " + program));
+            Assert.EndsWith("shutdown ok", log.Last().ToLowerInvariant());
+        }
+
+        private static string[] WindowsNamed(string title)
+        {
+            var search = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --name \"^" + title + "$\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            string[] windows = search.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            search.WaitForExit();
+            return windows;
         }
 
         [Fact]
