@@ -2,6 +2,7 @@ extern alias professional;
 extern alias viewer;
 
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -146,6 +147,46 @@ namespace Cyvovo.Novapoint.Tests.Start
             Assert.EndsWith("shutdown ok", log.GetEvents().Last().RenderedMessage.ToLowerInvariant());
         }
 
+        [Theory]
+        [InlineData("003_CyvovoNovapoint", "Novapoint", "Novapoint")]
+        [InlineData("004_CyvovoNovapoint", "NovapointViewer", "Novapoint Viewer")]
+        public void TheProgramSetsItsLogUpSaysNoLicenceIsAvailableAndEnds(string folder, string program, string title)
+        {
+            string directory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", folder, "bin", "Debug", "net48"));
+            var startInfo = new ProcessStartInfo("mono", program + ".exe /NoServer /License:StandAlone /Language:en /CurrentConfig:Norway")
+            {
+                WorkingDirectory = directory,
+                UseShellExecute = false
+            };
+            string[] windowsBefore = WindowsNamed(title);
+            using (Process process = Process.Start(startInfo))
+            {
+                // The licence message waits for OK.
+                string window = null;
+                for (int i = 0; i < 300 && window == null; i++)
+                {
+                    Thread.Sleep(100);
+                    window = WindowsNamed(title).Except(windowsBefore).FirstOrDefault();
+                }
+                Process.Start("xdotool", "key --window " + window + " Return").WaitForExit();
+
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal(0, process.ExitCode);
+            }
+            string[] log = File.ReadAllLines(Path.Combine(directory, program + ".log"));
+            Assert.EndsWith("Setup logger with " + Path.Combine(directory, "log4net.config"), log.First());
+            Assert.Contains(log, line => line.Contains("ERROR") && line.Contains("No licence is available for " + program));
+            Assert.EndsWith("shutdown ok", log.Last().ToLowerInvariant());
+        }
+
+        private static string[] WindowsNamed(string title)
+        {
+            var search = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --name \"^" + title + "$\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            string[] windows = search.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            search.WaitForExit();
+            return windows;
+        }
+
         [Fact]
         public void AMissingConfigStartsTheSwitcherWhoseFailureEndsTheProgram()
         {
@@ -195,15 +236,16 @@ namespace Cyvovo.Novapoint.Tests.Start
         }
 
         [Fact]
-        public void BehindTheLicenceCheckTheMainWindowOpens()
+        public void BehindTheLicenceCheckTheMainWindowOpensWithTheBinderOfTheCommandLine()
         {
             var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
             var application = new professional::Cyvovo.Novapoint.NovapointProfessional(
                 new NovapointLicense(professional::Cyvovo.Novapoint.NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]), environment);
 
-            Assert.True(application.StartLicensed(new string[0]));
+            Assert.True(application.StartLicensed(new[] { "/NoServer", Model.ModelFiles.Write() }));
             using (ApplicationBase.Instance.MainForm)
             {
+                Assert.Equal("Project", Novapoint.CurrentBinder.Name);
                 ApplicationBase.Instance.MainForm.Show();
                 Assert.Equal("Novapoint", ApplicationBase.Instance.MainForm.Text);
                 Assert.True(ApplicationBase.Instance.MainForm.Visible);

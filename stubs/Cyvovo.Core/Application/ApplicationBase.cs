@@ -3,9 +3,14 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Cyvovo.Core.Actions;
 using Cyvovo.Core.Application.ApplicationOptions;
+using Cyvovo.Core.Log;
+using Cyvovo.Core.Model;
+using Cyvovo.Core.Tools;
 using Cyvovo.Core.UI;
 
 namespace Cyvovo.Core.Application
@@ -16,14 +21,33 @@ namespace Cyvovo.Core.Application
         {
             Title = title;
             Instance = this;
+            Directory.CreateDirectory(EnvironmentBase.UserDataPath);
+            ActionCreator = new ActionCreator(ActionManager);
         }
 
         public static ApplicationBase Instance { get; private set; }
+
+        public static DataManager DataManager { get; } = new DataManager();
 
         public string Title { get; }
 
         /// <summary>The main window; made when the application starts, null before.</summary>
         public ApplicationMainForm MainForm { get; private set; }
+
+        public ActionManager ActionManager { get; } = new ActionManager();
+
+        public ActionCreator ActionCreator { get; }
+
+        public ToolManager ToolManager { get; } = new ToolManager();
+
+        public ApplicationConfiguration Configuration { get; } = new ApplicationConfiguration();
+
+        public ObjectInfoProvider ObjectInfoProvider { get; } = new ObjectInfoProvider();
+
+        public static IUserLog GetUserLogger(Type type)
+        {
+            return UserLogManager.GetLogger(type);
+        }
 
         /// <summary>The option pages shown by the Options dialog, made anew each time it opens.</summary>
         public IList<Type> OptionsPanelTypes { get; } = new List<Type>();
@@ -48,6 +72,14 @@ namespace Cyvovo.Core.Application
                 return dialog.ShowDialog(MainForm);
             }
         }
+    }
+
+    /// <summary>The files where the application keeps the user's settings and layouts.</summary>
+    public class ApplicationConfiguration
+    {
+        public string SettingsFilename => Path.Combine(EnvironmentBase.UserDataPath, "UserSettings.xml");
+
+        public string ExplorerViewLayoutFilename => Path.Combine(EnvironmentBase.UserDataPath, "ExplorerViewLayout.xml");
     }
 
     public class ApplicationMainForm : Form
