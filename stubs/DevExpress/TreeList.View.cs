@@ -403,9 +403,10 @@ namespace DevExpress.XtraTreeList
                 graphics.DrawLine(Pens.Black, middleX, box.Y + 2, middleX, box.Bottom - 2);
         }
 
+        /// <summary>A key added without an image (the explorer adds one when an icon is missing) draws nothing.</summary>
         private static void PaintImage(Graphics graphics, ImageCollection images, int index, Rectangle bounds)
         {
-            if (images != null && index >= 0 && index < images.Images.Count && !bounds.IsEmpty)
+            if (images != null && index >= 0 && index < images.Images.Count && images.Images[index] != null && !bounds.IsEmpty)
                 graphics.DrawImage(images.Images[index], bounds);
         }
 
