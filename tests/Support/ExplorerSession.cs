@@ -22,10 +22,6 @@ namespace Cyvovo.Novapoint.Tests.Support
     {
         public ExplorerSession(string binderFileName)
         {
-            // The nodes tell every tree of a change through a static event. The program has one
-            // explorer for its life; trees of earlier tests' windows stop listening here (one that
-            // never loaded a binder would fail on it).
-            typeof(ExplorerViewNodeBase).GetField("Changed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
             var license = new NovapointLicense(NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]);
             Application = new NovapointProfessional(license, environment);
@@ -34,6 +30,11 @@ namespace Cyvovo.Novapoint.Tests.Support
             Pump();
             View = Find<ModelExplorerView>(MainForm);
             Tree = Find<VirtualExplorerTreeList>(View);
+            // The nodes tell every tree of a change through a static event. The program has one
+            // explorer for its life; trees of earlier tests' windows stop listening here (one that
+            // never loaded a binder would fail on it).
+            var changed = typeof(ExplorerViewNodeBase).GetField("Changed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            changed.SetValue(null, Delegate.Combine(((Delegate)changed.GetValue(null)).GetInvocationList().Where(handler => handler.Target == Tree).ToArray()));
         }
 
         public NovapointProfessional Application { get; }
