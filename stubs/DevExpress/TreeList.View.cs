@@ -405,7 +405,7 @@ namespace DevExpress.XtraTreeList
 
         private static void PaintImage(Graphics graphics, ImageCollection images, int index, Rectangle bounds)
         {
-            if (images != null && index >= 0 && index < images.Images.Count && !bounds.IsEmpty)
+            if (images != null && index >= 0 && index < images.Images.Count && images.Images[index] != null && !bounds.IsEmpty)
                 graphics.DrawImage(images.Images[index], bounds);
         }
 

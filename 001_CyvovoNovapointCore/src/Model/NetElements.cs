@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyvovo.Core.Model;
+using Cyvovo.Core.Selection;
 
 namespace Cyvovo.Novapoint.Core
 {
@@ -12,7 +13,7 @@ namespace Cyvovo.Novapoint.Core
     }
 
     /// <summary>An element of a model's network: a ref link or a node.</summary>
-    public abstract class QuadriNetElementItem : QuadriBase, IObjectItem
+    public abstract class QuadriNetElementItem : QuadriBase, IObjectItem, ISelectableObject
     {
         private readonly string m_Name;
 

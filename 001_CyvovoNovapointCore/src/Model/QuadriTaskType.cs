@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Cyvovo.Core.Model;
+using Cyvovo.Core.Selection;
 using log4net;
 
 namespace Cyvovo.Novapoint.Core
@@ -9,7 +10,7 @@ namespace Cyvovo.Novapoint.Core
     /// An entry of a model's task tree. A change raises Changed and the model's TaskModelChanged
     /// with the entry's id.
     /// </summary>
-    public abstract class QuadriTaskType : QuadriBase, ITaskType, IObjectItem
+    public abstract class QuadriTaskType : QuadriBase, ITaskType, IObjectItem, ISelectableObject
     {
         private static readonly ILog m_Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 

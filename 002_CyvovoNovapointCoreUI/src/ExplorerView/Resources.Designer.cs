@@ -97,7 +97,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to \r\nBinder: {0}.
+        ///   Looks up a localized string similar to Holds the models of the project..
         /// </summary>
         public static string BinderNodeToolTip {
             get {
@@ -200,7 +200,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ID: {0}.
+        ///   Looks up a localized string similar to ID.
         /// </summary>
         public static string FeatureItem_ToolTip_ID {
             get {
@@ -209,7 +209,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Assigned {0} task to the feature:.
+        ///   Looks up a localized string similar to Assigned to task.
         /// </summary>
         public static string FeatureItem_ToolTip_Task_Singular {
             get {
@@ -218,7 +218,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Assigned {0} tasks to the feature:.
+        ///   Looks up a localized string similar to Assigned to tasks:.
         /// </summary>
         public static string FeatureItem_ToolTip_Tasks_Plural {
             get {
@@ -227,7 +227,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Type: {0}.
+        ///   Looks up a localized string similar to Type.
         /// </summary>
         public static string FeatureItem_ToolTip_Type {
             get {
@@ -426,7 +426,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Name: {0}\nVersion: {1}\n.
+        ///   Looks up a localized string similar to Type registry: {0}.
         /// </summary>
         public static string QuadriModelNodeToolTip {
             get {
@@ -435,7 +435,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Name: {0}\nVersion: {1}\n(recovered).
+        ///   Looks up a localized string similar to \n(recovered).
         /// </summary>
         public static string QuadriModelNodeToolTip_Recovered {
             get {
@@ -462,7 +462,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Query: {0}.
+        ///   Looks up a localized string similar to Query.
         /// </summary>
         public static string QueryNodeToolTip {
             get {
@@ -644,7 +644,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to \r\nTask Type: {0}..
+        ///   Looks up a localized string similar to Task.
         /// </summary>
         public static string TaskDefinitionNodeToolTipTask {
             get {
@@ -662,7 +662,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to \r\nTask Folder: {0}.
+        ///   Looks up a localized string similar to Holds tasks and other task folders. .
         /// </summary>
         public static string TaskFolderNodeToolTip {
             get {

@@ -102,6 +102,12 @@ namespace Cyvovo.Core.Actions
     {
         private readonly Dictionary<string, ActionBase> m_Actions = new Dictionary<string, ActionBase>();
 
+        /// <summary>The id "-" finds the separator, as lists of action ids use it.</summary>
+        public ActionManager()
+        {
+            Add(new SeparatorAction());
+        }
+
         public void Add(ActionBase action)
         {
             m_Actions[action.Id] = action;

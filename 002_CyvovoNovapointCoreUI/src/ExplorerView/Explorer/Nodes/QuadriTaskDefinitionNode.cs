@@ -488,7 +488,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 if (versionState == TaskVersionState.Old)
                 {
                     GenericTaskSerializer serializer = GenericTaskSerializer.TryCreateAndInitialize(TaskDefinition);
-                    sb.Append(string.Format(Resources.TaskUpdateNeededTooltip, serializer.Version, taskTypeDefinition.CurrentVersion));
+                    sb.AppendLine(string.Format(Resources.TaskUpdateNeededTooltip, serializer.Version, taskTypeDefinition.CurrentVersion));
                 }
             }
             else
