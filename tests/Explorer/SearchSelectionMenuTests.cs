@@ -240,45 +240,61 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         [Fact]
         public void EachNodeKindHasItsToolTip()
         {
-            using (var session = Open(features: true, results: true))
+            WithToolTips(true, () =>
             {
-                session.Node("Design").Expanded = true;
-                session.Node("Alignment centre").Expanded = true;
-                session.Node(Resources.ResultNetElements).Expanded = true;
-                session.Node("Features").Expanded = true;
-                session.Node("Sign").Expanded = true;
-                session.Node("Sub Model").Expanded = true;
-                string time = new DateTime(2024, 1, 1, 10, 0, 0).ToString(System.Globalization.CultureInfo.CurrentCulture);
-                string nl = Environment.NewLine;
+                using (var session = Open(features: true, results: true))
+                {
+                    session.Node("Design").Expanded = true;
+                    session.Node("Alignment centre").Expanded = true;
+                    session.Node(Resources.ResultNetElements).Expanded = true;
+                    session.Node("Features").Expanded = true;
+                    session.Node("Sign").Expanded = true;
+                    session.Node("Sub Model").Expanded = true;
+                    string time = new DateTime(2024, 1, 1, 10, 0, 0).ToString(System.Globalization.CultureInfo.CurrentCulture);
+                    string nl = Environment.NewLine;
 
-                Assert.Equal("Project" + nl + "Binder" + nl + nl + "Holds the models of the project." + nl, Hover(session, "Project"));
-                Assert.Equal("Road" + nl + "QuadriModel" + nl + nl + "Type registry: NVDB", Hover(session, "Road"));
-                Assert.Equal("Design" + nl + "Task Folder" + nl + nl + "Holds tasks and other task folders. " + nl, Hover(session, "Design"));
-                Assert.Equal("Alignment centre" + nl + Resources.TaskDefinitionNodeToolTipDesignTask + nl + nl + "Last Execution: " + time + nl,
-                    Hover(session, "Alignment centre"));
-                Assert.Equal("Yield sign" + nl + nl + "Type: Sign" + nl + "ID: 4" + nl + nl + "No post" + nl + "    A sign needs a post.",
-                    Hover(session, "Yield sign").TrimEnd());
-                Assert.Equal("Main road" + nl + nl + "ID: 100" + nl + "Assigned to task: Alignment centre", Hover(session, "Main road"));
-                Assert.Equal("Query", Hover(session, "Features"));
-                Assert.Equal("QuadriModel" + nl, Hover(session, "North part"));
-                Assert.Equal("", Hover(session, "Missing (file not found)"));
-            }
+                    Assert.Equal("Project" + nl + "Binder" + nl + nl + "Holds the models of the project." + nl, Hover(session, "Project"));
+                    Assert.Equal("Road" + nl + "QuadriModel" + nl + nl + "Type registry: NVDB", Hover(session, "Road"));
+                    Assert.Equal("Design" + nl + "Task Folder" + nl + nl + "Holds tasks and other task folders. " + nl, Hover(session, "Design"));
+                    Assert.Equal("Alignment centre" + nl + Resources.TaskDefinitionNodeToolTipDesignTask + nl + nl + "Last Execution: " + time + nl,
+                        Hover(session, "Alignment centre"));
+                    Assert.Equal("Yield sign" + nl + nl + "Type: Sign" + nl + "ID: 4" + nl + nl + "No post" + nl + "    A sign needs a post.",
+                        Hover(session, "Yield sign").TrimEnd());
+                    Assert.Equal("Main road" + nl + nl + "ID: 100" + nl + "Assigned to task: Alignment centre", Hover(session, "Main road"));
+                    Assert.Equal("Query", Hover(session, "Features"));
+                    Assert.Equal("QuadriModel" + nl, Hover(session, "North part"));
+                    Assert.Equal("", Hover(session, "Missing (file not found)"));
+                }
+            });
         }
 
         [Fact]
         public void NoToolTipsWhenTheyAreOff()
         {
-            Properties.Settings.Default.ShowToolTipModelExplorer = false;
-            try
+            WithToolTips(false, () =>
             {
                 using (var session = Open())
                 {
                     Assert.Null(Hover(session, "Road"));
                 }
+            });
+        }
+
+        /// <summary>Runs the test with tool tips on or off and developer info off.</summary>
+        private static void WithToolTips(bool on, Action test)
+        {
+            Properties.Settings settings = Properties.Settings.Default;
+            bool toolTips = settings.ShowToolTipModelExplorer, developerInfo = settings.ShowDeveloperInfo;
+            settings.ShowToolTipModelExplorer = on;
+            settings.ShowDeveloperInfo = false;
+            try
+            {
+                test();
             }
             finally
             {
-                Properties.Settings.Default.ShowToolTipModelExplorer = true;
+                settings.ShowToolTipModelExplorer = toolTips;
+                settings.ShowDeveloperInfo = developerInfo;
             }
         }
 
