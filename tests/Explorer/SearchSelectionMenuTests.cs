@@ -97,7 +97,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         }
 
         [Theory]
-        [InlineData(false, "Project|  Road|    Tasks|      Design|        Signs 2|        Signs 10|          Place signs|    Features|      Sign|        Yield sign")]
+        [InlineData(false, "Project|  Road|    Tasks|      Design|        Signs 2|        Signs 10|          Place signs|    Features|      Sign|        Yield sign|    Sub Model")]
         [InlineData(true, "Project|  Road|    Tasks|      Design|        Signs 2|        Signs 10|          Place signs")]
         public void FilterOnlyOnTasksHidesMatchingRowsThatAreNotTasks(bool onlyTasks, string rows)
         {
