@@ -266,8 +266,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             if (CanRenameTreeNode(target))
             {
                 // Editing always happens in the first visible column, which is assumed to hold the
-                // display text.
+                // display text. The last row click may have turned editing off for another row.
                 FocusedColumn = VisibleColumns[0];
+                OptionsBehavior.Editable = true;
                 ShowEditor();
             }
         }
@@ -285,6 +286,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                 if (row != null && row.CanRename())
                 {
                    this.FocusedColumn = this.VisibleColumns[0];
+                   this.OptionsBehavior.Editable = true;
                    this.ShowEditor();
                    return true;
                 }

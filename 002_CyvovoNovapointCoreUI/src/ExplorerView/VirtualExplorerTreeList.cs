@@ -809,6 +809,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                             // the new name.
                             PpFocusedNode = FocusedNode;
                             SelectedNode = expl;
+                            OptionsBehavior.Editable = true;
                             ShowEditor();
                         }
                     }

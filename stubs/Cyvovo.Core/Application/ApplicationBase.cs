@@ -23,6 +23,7 @@ namespace Cyvovo.Core.Application
             Instance = this;
             Directory.CreateDirectory(EnvironmentBase.UserDataPath);
             ActionCreator = new ActionCreator(ActionManager);
+            UI.EditActions.EditAction.AddTo(ActionManager);
         }
 
         public static ApplicationBase Instance { get; private set; }
