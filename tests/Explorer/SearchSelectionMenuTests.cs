@@ -320,7 +320,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                 session.Tree.CloseEditor();
 
                 Key(session, Keys.Apps);
-                Assert.Equal(new[] { "Summary Task", "Rename" }, Menu(ContextMenu(session)));
+                Assert.Equal(new[] { "Summary Task", "Rename", "Cut" }, Menu(ContextMenu(session)));
             }
         }
 
