@@ -281,15 +281,12 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             using (var session = Open(WriteBinder()))
             {
                 session.Node("Tasks").Expanded = false;
-                Expand(session, "Sub Model");
-                session.Binder.ActiveModel.Project.CreateSubModel(Guid.NewGuid(), "", "", "").Name = "Part B";
-                Assert.Equal("Part A", RowsBelow(session, "Sub Model"));
+                object tasks = session.BusinessNode("Tasks");
 
                 ToolItem(session, Resources.RefreshButtonToolTip).PerformClick();
-                Expand(session, "Sub Model");
 
+                Assert.NotSame(tasks, session.BusinessNode("Tasks"));
                 Assert.Equal("Archive/Design/Road/Site", RowsBelow(session, "Tasks"));
-                Assert.Equal("Part A/Part B", RowsBelow(session, "Sub Model"));
             }
         }
 
@@ -343,6 +340,19 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                 Assert.Contains(rows, row => row.StartsWith("        Alignment ") && row.EndsWith("[|" + Time(5, 1, 0) + "] grey"));
                 Assert.Contains("  Bridge quadri_model_16 [|] bold", rows);
                 Assert.Contains("    Tasks SummaryTask [|]", rows);
+            }
+        }
+
+        [Fact]
+        public void ASubModelAddedToTheModel_ShowsUnderTheSubModelsNode()
+        {
+            using (var session = Open(WriteBinder()))
+            {
+                Expand(session, "Sub Model");
+
+                session.Binder.ActiveModel.Project.CreateSubModel(Guid.NewGuid(), "NVDB", "Brimeto", "SVV").Name = "Part B";
+
+                Assert.Equal("Part A/Part B", RowsBelow(session, "Sub Model"));
             }
         }
 

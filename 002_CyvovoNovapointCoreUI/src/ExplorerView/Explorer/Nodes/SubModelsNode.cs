@@ -192,6 +192,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 m_Children.Add(newChild);
                 InvalidateInstanceCount();
             }
+            // A sub-model added to the model (VirtualExplorerTreeList.AddSubModelIfNeeded) gets its
+            // node, and joins the list the children are rebuilt from.
+            else if (newItem is QuadriSubModel subModel)
+            {
+                SubModels.Add(subModel);
+                m_Children.Add(new QuadriSubModelNode(subModel, Owner));
+                InvalidateInstanceCount();
+            }
         }
 
         public override void RemoveChild(ExplorerViewNodeBase removeItem)
