@@ -213,7 +213,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
 
         [Theory]
         [InlineData("ShowFeatures", "ShowFeatures", "", "Features/Road line/Sign", "Road line/  Centre/  Edge/Sign/  Yield")]
-        [InlineData("ShowNetElements", "ShowNetElements", "", "Sub Models/L1/Link Parts", "L1/  Link Parts/    L1 part 1/    L1 part 2/Node 200")]
+        [InlineData("ShowNetElements", "ShowNetElements", "", "Networks/L1/Link Parts", "L1/  Link Parts/    L1 part 1/    L1 part 2/Node 200")]
         [InlineData("ShowAssociationsForFeatures", "ShowAssociationsForFeature", "ShowFeatures", "Features/Road line/Centre/Sign", "Road line/  Centre/    Stop/  Edge/Sign/  Yield")]
         [InlineData("ShowResultFeaturesForTasks", "ShowResultFeaturesForTasks", "", "Design/Alignment/Result Features/Result Networks", "Alignment/  Result Features/    Road line/  Result Networks/    L1/Locked")]
         [InlineData("FilterOnlyOnTasks", "FilterOnlyOnTasks", "", "Tasks", "Archive/Design/Road/Site")]
@@ -269,7 +269,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                     "        Features Features [1|]",
                     "          Sign FeatureType [1|]",
                     "            Yield Feature_Default+StatusModified [|]",
-                    "        Sub Models NetElements [1|]",
+                    "        Networks NetElements [1|]",
                     "          Node 200 Networks_Node [|]",
                 }, rows.SkipWhile(row => !row.StartsWith("    Sub Model ")).TakeWhile(row => !row.StartsWith("  Missing")));
             }
@@ -387,7 +387,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                 design.CreateTaskFolder("folder 9");
                 Expand(session, "Design", "Site");
 
-                Assert.Equal("Tasks/Features/Sub Models/Sub Model", string.Join("/", RowsBelow(session, "Road").Split('/').Where(row => !row.StartsWith(" "))));
+                Assert.Equal("Tasks/Features/Networks/Sub Model", string.Join("/", RowsBelow(session, "Road").Split('/').Where(row => !row.StartsWith(" "))));
                 Assert.Equal("Alignment/folder 9/Folder 10/Locked", RowsBelow(session, "Design"));
                 Assert.Equal("Result Features/" + Resources.ContainedIn, RowsBelow(session, "Site"));
             }

@@ -363,7 +363,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sub Models.
+        ///   Looks up a localized string similar to Networks.
         /// </summary>
         public static string Node_Networks {
             get {
