@@ -56,16 +56,11 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         {
             var session = new ExplorerSession(Write());
             DetachEarlierTrees(session.Tree);
-            var settings = (ToolStripDropDownButton)Find<ToolStrip>(session.View).Items.Cast<ToolStripItem>().Last();
+            var settings = (ToolStripDropDownButton)ExplorerSession.Find<ToolStrip>(session.View).Items.Cast<ToolStripItem>().Last();
             foreach (ToolStripMenuItem item in settings.DropDownItems)
                 item.Checked = features && (item.Text == Resources.ShowFeatures || item.Text == Resources.ShowNetElements);
             ExplorerSession.Pump();
             return session;
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            return parent.Controls.OfType<T>().FirstOrDefault() ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(found => found != null);
         }
 
         /// <summary>
@@ -166,7 +161,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
 
         public void Key(Keys key)
         {
-            Raise(Tree, "OnKeyDown", new KeyEventArgs(key));
+            ExplorerSession.Raise(Tree, "OnKeyDown", new KeyEventArgs(key));
             ExplorerSession.Pump();
         }
 
@@ -175,7 +170,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         {
             Control editor = Tree.ActiveEditor ?? throw new InvalidOperationException("No editor is open.");
             editor.Text = text;
-            Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+            ExplorerSession.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Enter));
             ExplorerSession.Pump();
         }
 
@@ -225,12 +220,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
 
         private void Mouse(string method, MouseButtons button, Point point)
         {
-            Raise(Tree, method, new MouseEventArgs(button, method == "OnMouseMove" ? 0 : 1, point.X, point.Y, 0));
-        }
-
-        private static void Raise(Control control, string method, EventArgs e)
-        {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+            ExplorerSession.Raise(Tree, method, new MouseEventArgs(button, method == "OnMouseMove" ? 0 : 1, point.X, point.Y, 0));
         }
     }
 

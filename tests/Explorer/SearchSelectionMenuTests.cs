@@ -356,21 +356,21 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             SetMenu(session, Resources.ShowAssociationsForFeatures, false);
             SetMenu(session, Resources.ShowFeatures, features);
             SetMenu(session, Resources.ShowResultFeaturesForTasks, results);
-            Find<ExplorerViewSearchControl>(session.View).Properties.FindDelay = 10;
+            ExplorerSession.Find<ExplorerViewSearchControl>(session.View).Properties.FindDelay = 10;
             ExplorerSession.Pump();
             return session;
         }
 
         private static void SetMenu(ExplorerSession session, string text, bool check)
         {
-            var button = (ToolStripDropDownButton)Find<ToolStrip>(session.View).Items.Cast<ToolStripItem>().Last();
+            var button = (ToolStripDropDownButton)ExplorerSession.Find<ToolStrip>(session.View).Items.Cast<ToolStripItem>().Last();
             button.DropDownItems.Cast<ToolStripMenuItem>().First(item => item.Text == text).Checked = check;
         }
 
         /// <summary>Types the text in the search box and waits until it has searched.</summary>
         private static void Search(ExplorerSession session, string text)
         {
-            ExplorerViewSearchControl box = Find<ExplorerViewSearchControl>(session.View);
+            ExplorerViewSearchControl box = ExplorerSession.Find<ExplorerViewSearchControl>(session.View);
             bool searched = false;
             EventHandler<EventArgs> done = (sender, e) => searched = true;
             box.Searched += done;
@@ -410,17 +410,11 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             return new Point(cell.X + 4, cell.Y + cell.Height / 2);
         }
 
-        private static void Raise(Control control, string method, EventArgs e)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null)
-                .Invoke(control, new object[] { e });
-        }
-
         private static void Click(ExplorerSession session, string text, MouseButtons button = MouseButtons.Left)
         {
             Point point = RowPoint(session, text);
-            Raise(session.Tree, "OnMouseDown", new MouseEventArgs(button, 1, point.X, point.Y, 0));
-            Raise(session.Tree, "OnMouseUp", new MouseEventArgs(button, 1, point.X, point.Y, 0));
+            ExplorerSession.Raise(session.Tree, "OnMouseDown", new MouseEventArgs(button, 1, point.X, point.Y, 0));
+            ExplorerSession.Raise(session.Tree, "OnMouseUp", new MouseEventArgs(button, 1, point.X, point.Y, 0));
         }
 
         private static void DoubleClick(ExplorerSession session, string text)
@@ -428,13 +422,13 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             Point pointer = Cursor.Position;
             Cursor.Position = session.Tree.PointToScreen(RowPoint(session, text));
             Click(session, text);
-            Raise(session.Tree, "OnDoubleClick", EventArgs.Empty);
+            ExplorerSession.Raise(session.Tree, "OnDoubleClick", EventArgs.Empty);
             Cursor.Position = pointer;
         }
 
         private static void Key(ExplorerSession session, Keys key)
         {
-            Raise(session.Tree, "OnKeyDown", new KeyEventArgs(key));
+            ExplorerSession.Raise(session.Tree, "OnKeyDown", new KeyEventArgs(key));
         }
 
         private static ContextMenuStrip RightClick(ExplorerSession session, string text)
@@ -478,7 +472,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                 Point point = RowPoint(session, text);
                 for (int i = 0; i < 5 && !asked; i++)
                 {
-                    Raise(session.Tree, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, point.X + i % 2, point.Y, 0));
+                    ExplorerSession.Raise(session.Tree, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, point.X + i % 2, point.Y, 0));
                     for (int j = 0; j < 50 && !asked; j++)
                     {
                         Thread.Sleep(20);
@@ -486,7 +480,7 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                     }
                 }
                 Assert.True(asked);
-                Raise(session.Tree, "OnMouseLeave", EventArgs.Empty);
+                ExplorerSession.Raise(session.Tree, "OnMouseLeave", EventArgs.Empty);
                 return tip;
             }
             finally
@@ -498,16 +492,6 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         private static void Add(ExplorerSession session, string id, string text, List<object> runs)
         {
             ApplicationBase.Instance.ActionManager.Add(new RecordingAction(id, text, runs));
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control child in parent.Controls)
-            {
-                T found = child as T ?? Find<T>(child);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         private sealed class RecordingAction : ActionBase

@@ -136,15 +136,10 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             ExplorerSession.Pump();
         }
 
-        private static IEnumerable<Control> AllControls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(AllControls(child)));
-        }
-
         /// <summary>A button of the explorer's tool strip (by tool tip), or an item of its settings menu (by text).</summary>
         private static ToolStripItem ToolItem(ExplorerSession session, string text)
         {
-            ToolStrip strip = AllControls(session.View).OfType<ToolStrip>().Single();
+            ToolStrip strip = ExplorerSession.Find<ToolStrip>(session.View);
             return strip.Items.Cast<ToolStripItem>()
                 .Concat(strip.Items.OfType<ToolStripDropDownButton>().SelectMany(button => button.DropDownItems.Cast<ToolStripItem>()))
                 .Single(item => item.Text == text || item.ToolTipText == text && item.Text == "");

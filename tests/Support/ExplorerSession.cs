@@ -83,7 +83,8 @@ namespace Cyvovo.Novapoint.Tests.Support
             }
         }
 
-        private static T Find<T>(Control parent) where T : Control
+        /// <summary>The first control of the type below the parent, depth first.</summary>
+        public static T Find<T>(Control parent) where T : Control
         {
             foreach (Control child in parent.Controls)
             {
@@ -91,6 +92,12 @@ namespace Cyvovo.Novapoint.Tests.Support
                 if (found != null) return found;
             }
             return null;
+        }
+
+        /// <summary>Calls a control's protected handler (OnMouseDown, OnKeyDown ...) as input would.</summary>
+        public static void Raise(Control control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(control, new object[] { e });
         }
 
         public void Dispose()
