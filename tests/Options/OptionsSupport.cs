@@ -1,5 +1,3 @@
-extern alias professional;
-
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,10 +6,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Cyvovo.Novapoint.Core;
-using Cyvovo.Novapoint.Core.Licensing;
 using Cyvovo.Novapoint.Tests.Support;
-using Xunit;
-using NovapointProfessional = professional::Cyvovo.Novapoint.NovapointProfessional;
 
 namespace Cyvovo.Novapoint.Tests.Options
 {
@@ -56,10 +51,7 @@ namespace Cyvovo.Novapoint.Tests.Options
         public StartedProgram()
         {
             GC.KeepAlive(OptionsEnvironment.Root); // the test folders are set up before the program starts
-            var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
-            var application = new NovapointProfessional(new NovapointLicense(NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]), environment);
-            Assert.True(application.StartLicensed(new string[0]));
-            MainForm = application.MainForm;
+            MainForm = ExplorerSession.Start().MainForm;
             MainForm.Show();
             Application.DoEvents();
         }

@@ -238,11 +238,7 @@ namespace Cyvovo.Novapoint.Tests.Start
         [Fact]
         public void BehindTheLicenceCheckTheMainWindowOpensWithTheBinderOfTheCommandLine()
         {
-            var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
-            var application = new professional::Cyvovo.Novapoint.NovapointProfessional(
-                new NovapointLicense(professional::Cyvovo.Novapoint.NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]), environment);
-
-            Assert.True(application.StartLicensed(new[] { "/NoServer", Model.ModelFiles.Write() }));
+            ExplorerSession.Start("/NoServer", Model.ModelFiles.Write());
             using (ApplicationBase.Instance.MainForm)
             {
                 Assert.Equal("Project", Novapoint.CurrentBinder.Name);

@@ -22,10 +22,7 @@ namespace Cyvovo.Novapoint.Tests.Support
     {
         public ExplorerSession(string binderFileName)
         {
-            var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
-            var license = new NovapointLicense(NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]);
-            Application = new NovapointProfessional(license, environment);
-            Application.StartLicensed(new[] { "/NoServer", binderFileName });
+            Application = Start("/NoServer", binderFileName);
             MainForm.Show();
             Pump();
             View = Find<ModelExplorerView>(MainForm);
@@ -38,6 +35,19 @@ namespace Cyvovo.Novapoint.Tests.Support
         }
 
         public NovapointProfessional Application { get; }
+
+        /// <summary>
+        /// Runs what the start runs once the licence is granted (the licence itself is refused):
+        /// the main window with its views and options pages, and the binder named in args.
+        /// </summary>
+        public static NovapointProfessional Start(params string[] args)
+        {
+            var environment = new NovapointEnvironment(NovapointLicenseModeEnum.StandAlone, null, "en", "Norway");
+            var license = new NovapointLicense(NovapointProfessional.ApplicationID, NovapointLicenseModeEnum.StandAlone, new string[0]);
+            var application = new NovapointProfessional(license, environment);
+            Xunit.Assert.True(application.StartLicensed(args));
+            return application;
+        }
 
         public Form MainForm => ApplicationBase.Instance.MainForm;
 
