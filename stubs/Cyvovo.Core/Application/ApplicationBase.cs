@@ -78,7 +78,7 @@ namespace Cyvovo.Core.Application
     /// <summary>The files where the application keeps the user's settings and layouts.</summary>
     public class ApplicationConfiguration
     {
-        public string SettingsFilename => Path.Combine(EnvironmentBase.UserDataPath, "UserSettings.xml");
+        public string SettingsFilename => Settings.XmlSettingsProvider.SettingsFile;
 
         public string ExplorerViewLayoutFilename => Path.Combine(EnvironmentBase.UserDataPath, "ExplorerViewLayout.xml");
     }

@@ -22,7 +22,7 @@ namespace Cyvovo.Core.Settings
         public override string ApplicationName { get; set; } = "Cyvovo";
 
         /// <summary>The file that holds every user setting.</summary>
-        private static string SettingsFile => Path.Combine(EnvironmentBase.UserDataPath, "UserSettings.xml");
+        internal static string SettingsFile => Path.Combine(EnvironmentBase.UserDataPath, "UserSettings.xml");
 
         public override void Initialize(string name, NameValueCollection config)
         {
