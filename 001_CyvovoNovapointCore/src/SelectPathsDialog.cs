@@ -208,13 +208,15 @@ namespace Cyvovo.Novapoint.Core
 
         private void m_NewButton_Click(object sender, EventArgs e)
         {
-            var gridViewRowCount = m_PathGridView.RowCount;
+            // The grid's new-row line is left out: under Mono, committing an edit begun there in
+            // code fails and loses the typed folder.
+            var gridViewRowCount = m_PathGridView.NewRowIndex;
             // A row is appended only when the last row resolves to a folder. Otherwise the last
             // row is reused, so New never stacks several empty rows.
             if (gridViewRowCount == 0 || !string.IsNullOrWhiteSpace(GetPath(gridViewRowCount - 1)))
                 m_FilePaths.Add(new PathGridViewItem());
 
-            SelectedRow = m_PathGridView.RowCount - 1;
+            SelectedRow = m_PathGridView.NewRowIndex - 1;
             m_PathGridView.BeginEdit(false);
         }
 

@@ -136,6 +136,29 @@ namespace Cyvovo.Novapoint.Tests.Options
         }
 
         [Fact]
+        public void New_AddsTheTypedFolderAsAnEntry_AndTwiceStacksNoEmptyRow()
+        {
+            string a = OptionsEnvironment.Dir("new-a"), typed = OptionsEnvironment.Dir("new-typed");
+            FilePath.Default.FolderDrawingRulesUserDefined = a;
+            var rowCounts = new List<int>();
+
+            WithSelectPaths(dialog =>
+            {
+                DataGridView grid = dialog.Find<DataGridView>("m_PathGridView");
+                Click(dialog, "m_NewButton");
+                rowCounts.Add(grid.RowCount);
+                Click(dialog, "m_NewButton");
+                rowCounts.Add(grid.RowCount);
+                grid.EditingControl.Text = typed;
+                grid.EndEdit();
+                Click(dialog, "m_AcceptButton");
+            }, out string rowValue);
+
+            Assert.Equal(rowCounts[0], rowCounts[1]);
+            Assert.Equal(new[] { a, typed }, rowValue.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
         public void EnvVariables_ListsNamesWithValues_AndCopiesAName()
         {
             Environment.SetEnvironmentVariable("OPTIONS_TEST_VAR", "a value");
