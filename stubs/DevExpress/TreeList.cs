@@ -778,6 +778,8 @@ namespace DevExpress.XtraTreeList
             {
                 return;
             }
+            // The visible indices are set after every width, since setting a width renumbers them.
+            var visibleIndices = new Dictionary<TreeListColumn, int>();
             foreach (XmlElement element in document.DocumentElement.SelectNodes("Column"))
             {
                 TreeListColumn column = Columns[element.GetAttribute("FieldName")];
@@ -786,8 +788,10 @@ namespace DevExpress.XtraTreeList
                 if (int.TryParse(element.GetAttribute("Width"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int width))
                     column.Width = width;
                 if (int.TryParse(element.GetAttribute("VisibleIndex"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int visibleIndex))
-                    column.SetVisibleIndex(visibleIndex < 0 ? -1 : visibleIndex);
+                    visibleIndices[column] = visibleIndex < 0 ? -1 : visibleIndex;
             }
+            foreach (KeyValuePair<TreeListColumn, int> visibleIndex in visibleIndices)
+                visibleIndex.Key.SetVisibleIndex(visibleIndex.Value);
             OnColumnsChanged();
         }
 

@@ -38,20 +38,39 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                     return rows.Select(row => user.MenuItems(row).Where(item => item.Contains("Debug")).ToArray()).ToArray();
                 }
             }
+
+            /// <summary>Runs Create Association from the menu of two selected features; gives the first one's associated features.</summary>
+            public string[] CreateAssociationFromTheMenu()
+            {
+                Properties.Settings.Default.ShowDeveloperInfo = true;
+                using (ExplorerSession session = EditingFiles.Open(features: true))
+                {
+                    session.Tree.ExpandAll();
+                    var user = new EditingUser(session);
+                    user.Click("Centre");
+                    user.AddToSelection("Kerb");
+                    user.Menu("Kerb", " Debug: Create Association");
+                    return Names(Feature(session, 1).GetAssociationParents(QuadriAffiliationType.Child));
+                }
+            }
         }
 
-        private static string[][] DeveloperMenus(bool developerInfo, params string[] rows)
+        private static T InItsOwnDomain<T>(Func<Program, T> run)
         {
             AppDomain domain = AppDomain.CreateDomain("Novapoint", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                var program = (Program)domain.CreateInstanceAndUnwrap(typeof(Program).Assembly.FullName, typeof(Program).FullName);
-                return program.DeveloperMenus(developerInfo, rows);
+                return run((Program)domain.CreateInstanceAndUnwrap(typeof(Program).Assembly.FullName, typeof(Program).FullName));
             }
             finally
             {
                 AppDomain.Unload(domain);
             }
+        }
+
+        private static string[][] DeveloperMenus(bool developerInfo, params string[] rows)
+        {
+            return InItsOwnDomain(program => program.DeveloperMenus(developerInfo, rows));
         }
 
         private static void Run(string method, object target)
@@ -120,6 +139,12 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                 Assert.Equal(new[] { "Kerb" }, Names(centre.GetAssociationParents(QuadriAffiliationType.Child)));
                 Assert.Equal(new[] { "Centre" }, Names(kerb.GetAssociationParents(QuadriAffiliationType.Child)));
             }
+        }
+
+        [Fact]
+        public void CreateAssociationIsOnTheMenuOfTwoSelectedFeatures()
+        {
+            Assert.Equal(new[] { "Kerb" }, InItsOwnDomain(program => program.CreateAssociationFromTheMenu()));
         }
 
         [Fact]

@@ -310,6 +310,17 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         }
 
         [Fact]
+        public void ColumnOrder_IsRestoredAsTheLayoutFileHoldsIt()
+        {
+            ExplorerSettings.Default.UsedColumns = new[] { "Binder", "Counter", "LastExecution" };
+            File.WriteAllText(s_Layout, "<TreeListLayout><Column FieldName='Binder' Width='200' VisibleIndex='0'/><Column FieldName='Counter' Width='60' VisibleIndex='2'/>" +
+                "<Column FieldName='LastExecution' Width='150' VisibleIndex='1'/></TreeListLayout>");
+
+            using (var session = Open(WriteBinder()))
+                Assert.Equal(new[] { "Binder", "LastExecution", "Counter" }, session.Tree.GetUsedColumns());
+        }
+
+        [Fact]
         public void ModelChanges_UpdateTheTreeWithoutAReload()
         {
             ExplorerSettings.Default.ShowFeatures = true;
@@ -409,17 +420,31 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         }
 
         [Fact]
-        public void TaskResults_AreGroupedByType_WithoutKnowledgeFeatures_AndIfcRelationsThatSelectNothing()
+        public void TaskResults_AreGroupedByType_WithoutKnowledgeFeatures_ProxiesAndIfcRelationsThatSelectNothing()
         {
             ExplorerSettings.Default.ShowResultFeaturesForTasks = true;
             string road = s_Road.Replace("<FeatureType Id='40' Name='Empty'/>", "<FeatureType Id='40' Name='Empty'/><FeatureType Id='50' Name='Rules' Category='TwitSisKnowledgeFeatures'/><Feature Id='6' Type='50' Name='Rule'/>")
-                .Replace("<Type Id='20' Features='4'/></Result>", "<Type Id='20' Features='4'/><Type Id='50' Features='6'/></Result><Selection Name='IFC_IfcRelAggregates'><Type Id='40'/></Selection>");
+                .Replace("<Type Id='20' Features='4'/></Result>", "<Type Id='20' Features='3 4'/><Type Id='50' Features='6'/></Result><Selection Name='IFC_IfcRelAggregates'><Type Id='40'/></Selection>");
             using (var session = Open(WriteBinder(road)))
             {
                 Expand(session, "Site", "Result Features", "Sign", Resources.ContainedIn, "Road line");
 
                 Assert.Equal("Result Features/  Sign/    Yield/" + Resources.ContainedIn + "/  Road line/    Centre/    Edge", RowsBelow(session, "Site"));
                 Assert.Equal("2", session.Node("Result Features").GetDisplayText("Counter"));
+                Assert.Equal("1", session.Node("Sign").GetDisplayText("Counter"));
+            }
+        }
+
+        [Fact]
+        public void LinkParts_OfTheActiveModel_AreNotGrey()
+        {
+            ExplorerSettings.Default.ShowNetElements = true;
+            using (var session = Open(WriteBinder()))
+            {
+                Expand(session, "Networks", "L1", "Link Parts");
+
+                string linkParts = Painted(session).Single(row => row.TrimStart().StartsWith("Link Parts "));
+                Assert.False(linkParts.EndsWith(" grey"), linkParts);
             }
         }
 

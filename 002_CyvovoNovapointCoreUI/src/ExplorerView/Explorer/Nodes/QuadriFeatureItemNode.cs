@@ -343,7 +343,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                                             , false);
       ExplorerViewNodeBase.RegisterActionId(typeof(QuadriFeatureItemNode)
                                             , "Cyvovo.Novapoint.Core.UI.ExplorerView.VirtualExplorerTreeList.DebugCreateAssociation"
-      );
+                                            , false
+                                            , true);
       // Remove! for debug purposes only!
       ExplorerViewNodeBase.RegisterActionId(typeof(QuadriFeatureItemNode)
                                             , "Cyvovo.Novapoint.QuadriModelActions.DisconnectFeaturesFromNetElement"

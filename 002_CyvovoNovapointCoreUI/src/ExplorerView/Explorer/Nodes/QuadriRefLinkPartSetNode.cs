@@ -65,6 +65,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             }
         }
 
+        /// <summary>
+        /// The set is made only for a link with parts, and belongs to the active model when its
+        /// link does.
+        /// </summary>
+        public override bool IsPartOfActiveModel => QuadriRefLinkPartSet.GetItem(0).RefLink.Model == ApplicationBase.DataManager.ActiveModel;
+
         public override bool CanRename()
         {
             return false;

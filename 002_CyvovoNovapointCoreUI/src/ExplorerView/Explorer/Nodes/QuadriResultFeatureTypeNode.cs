@@ -108,7 +108,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         private int GetInstanceCount()
         {
             var t = (Tuple<QuadriFeatureTypeItem, QuadriFeatureSet>)Tag;
-            return t.Item2.Count;
+            // Proxy features are counted only when developer info is shown.
+            return Novapoint.ShowDeveloperInfo ? t.Item2.Count : t.Item2.GetNumberOfNonProxyFeatures();
         }
 
         public override void InvalidateInstanceCount()
@@ -150,6 +151,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 // RemoveChild calls still have a list to work on.
                 if (fs != null)
                 {
+                    // Proxy features are listed only when developer info is shown.
+                    if (!Novapoint.ShowDeveloperInfo)
+                        fs = fs.GetNonProxyFeatures();
                     for (int i = 0; i < fs.Count; i++)
                     {
                         m_Children.Add(new QuadriFeatureItemNode(fs.GetItem(i), Owner));
