@@ -6,10 +6,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Collections.Generic;
 using System.Threading;
+using System.Windows.Forms;
 using Cyvovo.Core.Application;
 using Cyvovo.Novapoint.Core;
 using Cyvovo.Novapoint.Core.Licensing;
+using Cyvovo.Novapoint.ExceptionHandler;
 using Cyvovo.Novapoint.Tests.Support;
 using log4net.Appender;
 using log4net.Config;
@@ -232,6 +235,28 @@ namespace Cyvovo.Novapoint.Tests.Start
             {
                 File.Delete(log + ".1");
                 File.Delete(log + ".2");
+            }
+        }
+
+        [Fact]
+        public void AnErrorNoCodeCatchesOnTheUIThreadIsShownOverTheMainWindow()
+        {
+            QuadriUnhandledExceptionHandler.RegisterEventHandler();
+            ExplorerSession.Start("/NoServer");
+            var owners = new List<Form>();
+            using (Form mainForm = ApplicationBase.Instance.MainForm)
+            using (var dialogs = new ModalDialogs(box => { owners.Add(box.Owner); return DialogResult.OK; }))
+            {
+                mainForm.Show();
+                var failing = new Panel { Dock = DockStyle.Fill };
+                PaintEventHandler fail = null;
+                fail = (s, e) => { failing.Paint -= fail; throw new InvalidOperationException("The action failed."); };
+                failing.Paint += fail;
+                mainForm.Controls.Add(failing);
+                ExplorerSession.Pump();
+
+                Assert.Contains("Novapoint: The action failed.", dialogs.Seen);
+                Assert.All(owners, owner => Assert.Same(mainForm, owner));
             }
         }
 

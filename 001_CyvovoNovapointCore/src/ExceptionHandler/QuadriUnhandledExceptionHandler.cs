@@ -2,12 +2,14 @@ using System;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Cyvovo.Core.Application;
 using log4net;
 
 namespace Cyvovo.Novapoint.ExceptionHandler
 {
     /// <summary>
-    /// Logs every exception that no code catches, on the UI thread and on other threads.
+    /// Logs every exception that no code catches, on the UI thread and on other threads, and shows
+    /// those on the UI thread to the user.
     /// </summary>
     public static class QuadriUnhandledExceptionHandler
     {
@@ -27,6 +29,9 @@ namespace Cyvovo.Novapoint.ExceptionHandler
         private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
             m_Log.Fatal("Unhandled exception on the UI thread", e.Exception);
+            // With this event handled WinForms shows nothing itself, so the user is told here.
+            ApplicationBase application = ApplicationBase.Instance;
+            MessageBox.Show(application?.MainForm, e.Exception.Message, application?.Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
 }
