@@ -2,11 +2,11 @@ extern alias professional;
 extern alias viewer;
 
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using Cyvovo.Core.Application;
