@@ -453,8 +453,8 @@ namespace Cyvovo.Novapoint.Core
         {
             get
             {
-                // The result is cached for the rest of the process, so registry or settings
-                // changes made later are not seen by this getter.
+                // The result is cached until the setter or ResetCustomDownloadPath clears it, so
+                // registry changes made later are not seen by this getter.
                 if (s_DownloadFolder == null)
                 {
                     // The machine-wide value comes first and overrides the user's setting.
@@ -480,9 +480,7 @@ namespace Cyvovo.Novapoint.Core
                             catch (Exception x)
                             {
                                  s_Log.Error("Could not create Server Search Path Directory: " + workingFolder, x);
-                                 // Returning here leaves s_DownloadFolder null, so the next get
-                                 // reads the registry and tries again.
-                                 return string.Empty;
+                                 // The existence check below then warns, and the user's setting is used.
                             }
                         }
                         if (Directory.Exists(workingFolder))
@@ -512,11 +510,12 @@ namespace Cyvovo.Novapoint.Core
 
                 return s_DownloadFolder;
             }
-            // The setter does not update s_DownloadFolder, so the getter keeps returning the
-            // cached folder within this process.
+            // The setter clears s_DownloadFolder, so the next get gives the new folder unless the
+            // machine-wide value is in force.
             set
             {
                 FilePath.Default.DownloadFromServerCustomDownloadPath = value;
+                s_DownloadFolder = null;
 
                 // When the machine-wide registry value is in force, the user key is left alone.
                 if (!IsDownloadPathFromRegistry)
@@ -560,6 +559,7 @@ namespace Cyvovo.Novapoint.Core
         public static void ResetCustomDownloadPath(string value)
         {
             FilePath.Default.DownloadFromServerCustomDownloadPath = value;
+            s_DownloadFolder = null;
             FilePath.Default.Save();
         }
 

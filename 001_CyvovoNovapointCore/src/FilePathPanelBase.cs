@@ -169,7 +169,7 @@ namespace Cyvovo.Novapoint.Core
             var item = BindingSource[m_DataGrid.CurrentCell.RowIndex] as FilePathSettingsItem;
             if (item != null && item.IsFolder)
             {
-                var selectPathsDialog = new SelectPathsDialog
+                using var selectPathsDialog = new SelectPathsDialog
                 {
                     FilePaths = item.Folder ?? string.Empty,
                     Text = item.Name
@@ -182,7 +182,7 @@ namespace Cyvovo.Novapoint.Core
             }
             else if (item != null)
             {
-                var openFileDialog1 = new OpenFileDialog
+                using var openFileDialog1 = new OpenFileDialog
                 {
                     Title = NovapointConfigurationResources.FileBrowserDialog_Title,
                     Multiselect = false,
@@ -319,6 +319,7 @@ namespace Cyvovo.Novapoint.Core
 			Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
 			Name = "FilePathPanel";
 			Size = new Size(500, 150);
+			((ISupportInitialize)m_DataGrid).EndInit();
 			ResumeLayout(false);
 		}
 		#endregion

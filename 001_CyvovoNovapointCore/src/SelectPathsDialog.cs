@@ -222,8 +222,13 @@ namespace Cyvovo.Novapoint.Core
 
         private void m_EditButton_Click(object sender, EventArgs e)
         {
-            m_PathGridView.CurrentCell = m_PathGridView.Rows[SelectedRow].Cells[0];
-            m_PathGridView.BeginEdit(false);
+            var rowIndex = SelectedRow;
+            // With nothing selected, SelectedRow is RowCount, past the last row: nothing is edited.
+            if (rowIndex < m_PathGridView.RowCount)
+            {
+                m_PathGridView.CurrentCell = m_PathGridView.Rows[rowIndex].Cells[0];
+                m_PathGridView.BeginEdit(false);
+            }
         }
 
         private void m_BrowseButton_Click(object sender, EventArgs e)
@@ -232,7 +237,7 @@ namespace Cyvovo.Novapoint.Core
             // The browser opens at the nearest existing folder of the row, or at the Personal
             // folder when there is none.
             var path = GetPath(rowIndex) ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var shellFolderBrowser = new FolderBrowserDialog { SelectedPath = path, ShowNewFolderButton = true };
+            using var shellFolderBrowser = new FolderBrowserDialog { SelectedPath = path, ShowNewFolderButton = true };
             
             if (shellFolderBrowser.ShowDialog(this) == DialogResult.OK)
             {

@@ -109,8 +109,11 @@ namespace Cyvovo.Novapoint.Tests.Options
             string machine = Path.Combine(s_Root, "workset", "machine");
             try
             {
-                FilePath.Default.DownloadFromServerCustomDownloadPath = "$TempPath$downloads";
+                FilePath.Default.DownloadFromServerCustomDownloadPath = "$TempPath$first";
                 cache.SetValue(null, null);
+                Assert.Equal(Path.GetTempPath() + "first", FilePathHelper.DownloadFromServerCustomDownloadPath);
+                // A folder set afterwards is the one given from then on.
+                FilePathHelper.DownloadFromServerCustomDownloadPath = "$TempPath$downloads";
                 Assert.Equal(Path.GetTempPath() + "downloads", FilePathHelper.DownloadFromServerCustomDownloadPath);
                 Assert.False(FilePathHelper.IsDownloadPathFromRegistry);
                 Assert.Equal(Path.GetTempPath() + "downloads", Registry.GetValue(userKey, "WorksetFolder", null));

@@ -87,6 +87,9 @@ namespace Cyvovo.Novapoint.Tests.Options
                 // cancels it); blanks are left out here, and the path setting's readers drop them.
                 void Seen() => rows.Add(string.Join(",", Column(grid, 0).Where(p => !string.IsNullOrEmpty(p)).Select(Path.GetFileName)));
                 Seen();
+                // Edit with no row selected edits nothing.
+                grid.ClearSelection();
+                Click(dialog, "m_EditButton");
                 SelectRow(grid, 0);
                 Click(dialog, "m_MoveDownButton");
                 Seen();
