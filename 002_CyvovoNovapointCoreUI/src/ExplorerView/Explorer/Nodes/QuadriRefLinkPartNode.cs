@@ -52,10 +52,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
         /// <summary>
         /// Finds this part again by its part number among the link's current parts. If it is gone,
-        /// Tag is set to null.
+        /// Tag is set to null, and later refreshes leave it so.
         /// </summary>
         public override void RefreshNodeData()
         {
+            if (QuadriRefLinkPart == null) return;
+
             QuadriRefLinkPartSet set = QuadriRefLinkPart.RefLink.GetRefLinkParts();
             for (int i = 0; i < set.Count; i++)
             {
@@ -94,7 +96,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             return false;
         }
 
-        public override bool IsPartOfActiveModel => QuadriRefLinkPart.Model == ApplicationBase.DataManager.ActiveModel;
+        public override bool IsPartOfActiveModel => QuadriRefLinkPart != null && QuadriRefLinkPart.Model == ApplicationBase.DataManager.ActiveModel;
 
         private static void RegisterActions()
         {
@@ -125,9 +127,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
         /// <summary>
         /// Parts with no end date use the plain link icon. Those with an end date use the historic
-        /// one.
+        /// one. A part that has disappeared has no icon.
         /// </summary>
-        public override string ImageKey => (this.QuadriRefLinkPart.EndDate == null) ? QuadriRefLinkPartNode.IkNetworksLinkPart : QuadriRefLinkPartNode.IkNetworksLinkPartHistoric;
+        public override string ImageKey => (this.QuadriRefLinkPart == null) ? null : (this.QuadriRefLinkPart.EndDate == null) ? QuadriRefLinkPartNode.IkNetworksLinkPart : QuadriRefLinkPartNode.IkNetworksLinkPartHistoric;
         /// <summary>
         /// A status image is given only for a part that exists and is still alive.
         /// </summary>
