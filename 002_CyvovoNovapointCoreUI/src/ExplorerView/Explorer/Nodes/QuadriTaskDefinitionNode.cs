@@ -27,6 +27,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
         private bool m_IsEditing;
         private TaskTypeDefinition m_TaskTypeDefinition;
+        private QuadriTaskExecution m_HookedExecution;
 
         /// <summary>
         /// Constructor.
@@ -125,10 +126,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             TaskDefinition.Changed -= TaskChangedHandler;
             TaskDefinition.ExecutionAdded -= task_ExecutionAdded;
             TaskDefinition.ExecutionRemoved -= task_ExecutionRemoved;
-            // LastExecution_Changed is hooked only in task_ExecutionAdded. On an object that is no
-            // longer alive, LastExecution is not read.
-            if (TaskDefinition.IsAlive && TaskDefinition.LastExecution != null)
-                TaskDefinition.LastExecution.Changed -= LastExecution_Changed;
+            // LastExecution_Changed is hooked only in task_ExecutionAdded, on the execution it
+            // keeps in m_HookedExecution.
+            if (m_HookedExecution != null)
+                m_HookedExecution.Changed -= LastExecution_Changed;
         }
 
         /// <summary>
@@ -148,11 +149,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
         private void task_ExecutionAdded(object sender, QuadriTaskExecutionEventArgs e)
         {
-            // This subscribes to the execution that was just added, so the result children follow
-            // changes to the latest run. Each added execution adds one more subscription.
-            // UnRegisterEvents removes only one subscription, and only from whatever LastExecution
-            // is at that time.
-            TaskDefinition.LastExecution.Changed += LastExecution_Changed;
+            // This moves the subscription from the execution hooked before to the one that was
+            // just added, so the result children follow changes to the latest run.
+            // UnRegisterEvents removes it.
+            if (m_HookedExecution != null)
+                m_HookedExecution.Changed -= LastExecution_Changed;
+            m_HookedExecution = TaskDefinition.LastExecution;
+            m_HookedExecution.Changed += LastExecution_Changed;
 
             if (ChildrenLoaded())
             {
@@ -261,7 +264,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         {
             get
             {
-                return TaskTypeDefinition.Name;
+                return TaskTypeDefinition == null ? String.Empty : TaskTypeDefinition.Name;
             }
         }
 
@@ -488,7 +491,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 if (versionState == TaskVersionState.Old)
                 {
                     GenericTaskSerializer serializer = GenericTaskSerializer.TryCreateAndInitialize(TaskDefinition);
-                    sb.AppendLine(string.Format(Resources.TaskUpdateNeededTooltip, serializer.Version, taskTypeDefinition.CurrentVersion));
+                    if (serializer != null)
+                        sb.AppendLine(string.Format(Resources.TaskUpdateNeededTooltip, serializer.Version, taskTypeDefinition.CurrentVersion));
                 }
             }
             else
