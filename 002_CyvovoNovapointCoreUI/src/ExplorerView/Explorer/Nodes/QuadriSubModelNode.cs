@@ -27,9 +27,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       public QuadriSubModelNode(object tag, TreeListBase owner)
          : base(tag, owner)
       {
-         // Starts as active even if another model is active; the value is only corrected when
-         // ActiveModelChanged fires.
-         m_IsActive = true;
+         // Active while the sub-model's model is the active model; ActiveModelChanged keeps it so.
+         m_IsActive = ApplicationBase.DataManager.ActiveModel == SubModel.Model;
          RegisterEventHandlers();
       }
 
@@ -71,8 +70,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
       private void ActiveModelChanged(object sender, ModelSetEventArgs e)
       {
-         // Active only when the newly set model is this node's sub-model.
-         m_IsActive = (e.Model == this.SubModel);
+         // Active only when the newly set model is this node's sub-model's model.
+         m_IsActive = (e.Model == this.SubModel.Model);
          NotifyPropertyChanged();
       }
       static QuadriSubModelNode()
