@@ -45,9 +45,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             if (!Images.Keys.Contains(ImageSubModels))
             {
                 var baseSvgImageHelper = BaseSvgImageHelper.Create();
-                // The cache key is taken from the active SVG's name, but the bitmap is drawn from
-                // the inactive variant.
-                Images.Add(ImageSubModels, baseSvgImageHelper.ConvertSvgToBitmap_FromResource(nameof(ConfigurationResources.ExplorerBinderDataSetCloud_svg), ConfigurationResources.ExplorerBinderDataSetCloud_inactive_svg, s_ImageSize.Width, s_ImageSize.Height));
+                Images.Add(ImageSubModels, baseSvgImageHelper.ConvertSvgToBitmap_FromResource(nameof(ConfigurationResources.ExplorerBinderDataSetCloud_svg), ConfigurationResources.ExplorerBinderDataSetCloud_svg, s_ImageSize.Width, s_ImageSize.Height));
                 NotifyImageAdded();
             }
         }
