@@ -173,6 +173,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             {
                 QuadriFeatureItemNode node = new QuadriFeatureItemNode(newItem, Owner);
                 m_Children.Add(node);
+                FeatureSet.AddItem((QuadriFeatureItem)newItem);
                 InvalidateInstanceCount();
             }
         }
