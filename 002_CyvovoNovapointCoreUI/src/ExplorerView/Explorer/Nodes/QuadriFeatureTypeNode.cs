@@ -259,7 +259,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       {
         bool showReadOnly = !Cyvovo.Novapoint.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
         // A feature type gets the error icon when the project reports it has dirty features.
-        // Read-only dirty features are counted only when MarkDirtyObjectsIfReadOnly is off.
+        // Read-only dirty features are counted only when MarkDirtyObjectsIfReadOnly is on.
         bool hasError = this.FeatureType.Model.Project.GetFeatureTypesWithDirtyFeatures(showReadOnly).Contains(this.FeatureType.FeatureTypeId);
 
         return hasError ? ImageFeatureTypeError : ImageFeatureType;
