@@ -326,9 +326,10 @@ namespace Cyvovo.Novapoint.Core.UI
             if (manager != null)
             {
 
-                // Looked up before the node's own type, so actions registered under this key come
-                // first and win in GetDefaultAction.
-                if (s_ActionIds.TryGetValue(typeof(int), out var actionReferences))
+                // Registered under the base type, they serve every node. Looked up before the
+                // node's own type, so actions registered under this key come first and win in
+                // GetDefaultAction.
+                if (s_ActionIds.TryGetValue(typeof(ExplorerViewNodeBase), out var actionReferences))
                 {
                     foreach (var actionReference in actionReferences.Where(ar => ar.IsDefaultAction))
                     {
@@ -354,7 +355,8 @@ namespace Cyvovo.Novapoint.Core.UI
 
         /// <summary>
         /// Registers an action for nodes of the given exact type; lookups use GetType(), so a
-        /// registration does not apply to derived node types. Registering the same id twice adds it
+        /// registration does not apply to derived node types (only a default action registered
+        /// under ExplorerViewNodeBase serves every node). Registering the same id twice adds it
         /// twice, so it is then found twice. When an instance is given, the id becomes
         /// "actionId:instanceId", e.g. "X" with instance "7" gives "X:7", and ActionManager.Find
         /// must be given that combined form.

@@ -9,6 +9,7 @@ using Cyvovo.Core.Actions;
 using Cyvovo.Core.Application;
 using Cyvovo.Core.Selection;
 using Cyvovo.Novapoint.Core;
+using Cyvovo.Novapoint.Core.UI;
 using Cyvovo.Novapoint.Core.UI.ExplorerView;
 using Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer;
 using Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Controls;
@@ -230,6 +231,22 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                 // A double-click runs the default action.
                 DoubleClick(session, "Road");
                 Assert.Equal(new object[] { model, model }, runs.Where(r => r is QuadriModel));
+            }
+        }
+
+        [Fact]
+        public void ADefaultActionRegisteredForEveryNodeRunsOnDoubleClick()
+        {
+            using (var session = Open())
+            {
+                var runs = new List<object>();
+                // What a plug-in registers as the default of every row.
+                Add(session, "Tests.PlugIn.Open", "Open", runs);
+                ExplorerViewNodeBase.RegisterActionId(typeof(ExplorerViewNodeBase), "Tests.PlugIn.Open", true);
+
+                DoubleClick(session, "Design");
+
+                Assert.Equal(new object[] { session.Binder.ActiveModel.Folder(2) }, runs);
             }
         }
 
