@@ -250,6 +250,25 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             }
         }
 
+        [Fact]
+        public void TheMenuKeyOpensTheMenuOfRowsSelectedByKeysBeforeAnyClick()
+        {
+            using (var session = Open())
+            {
+                // The 3D windows a plug-in offers for model rows, as a group.
+                var group = new GroupAction("Cyvovo.Novapoint.Core.UI.CreateWindowGroupAction:Cyvovo.Novapoint.Core.UI.OSG.Window3D") { Text = "3D View" };
+                group.SubActions.Add(new RecordingAction("Tests.Window3D.New", "New window", new List<object>()));
+                ApplicationBase.Instance.ActionManager.Add(group);
+
+                Key(session, Keys.Down);
+                Key(session, Keys.Down | Keys.Shift);
+                Key(session, Keys.Apps);
+
+                Assert.Equal(new[] { "Road", "Tasks" }, SelectedRows(session));
+                Assert.Contains("3D View", Menu(ContextMenu(session)));
+            }
+        }
+
         #endregion
 
         #region Tool tips

@@ -518,12 +518,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
 
                 if (!(action is GroupAction groupAction))
                 {
-                    // This one action is gated again against the single selected node's tag. It is
-                    // also the only place outside group handling where SelectedNode must be
-                    // non-null.
+                    // This one action is gated again against the single selected node's tag, a
+                    // null tag while no row has been clicked.
                     if (action.Id == "Cyvovo.Novapoint.Core.PresentationTools.SavePresentation.AsViewpoint")
                     {
-                        if (action.IsAllowedToRun(SelectedNode.Tag)) menuItems.Add(newMenuItem);
+                        if (action.IsAllowedToRun(SelectedNode?.Tag)) menuItems.Add(newMenuItem);
                     }
                     else menuItems.Add(newMenuItem);
                 }
@@ -534,13 +533,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                     menuItems.Add(groupMenuItem);
 
                     // Sub-actions are filtered against SelectedNode.Tag only. In the multi-select
-                    // menu this is the node last clicked, not the whole selection.
+                    // menu this is the node last clicked, not the whole selection, and a null tag
+                    // when rows were selected by keys before any click.
                     List<ActionBase> subAllowedActions = new List<ActionBase>(); // Filter out the sub actions that are not allowed to run
 
                     foreach (ActionBase subAction in groupAction.SubActions)
                     {
                         // Hide actions that are not allowed to run (all tags is equal to null)
-                        if(subAction.IsAllowedToRun(SelectedNode.Tag))
+                        if(subAction.IsAllowedToRun(SelectedNode?.Tag))
                         {
                             subAllowedActions.Add(subAction);
                         }
