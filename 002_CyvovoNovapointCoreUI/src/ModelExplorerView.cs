@@ -238,6 +238,15 @@ namespace Cyvovo.Novapoint.Core.UI
 
             
             ApplicationBase.DataManager.CurrentModelSetChanged -= DataManager_CurrentModelSetChanged;
+            ApplicationBase.DataManager.ModelAdded -= DataManager_ModelAdded;
+            ApplicationBase.DataManager.ModelRemoved -= DataManager_ModelRemoved;
+            if (ApplicationBase.DataManager.CurrentModelSet != null)
+            {
+                foreach (QuadriModel model in ApplicationBase.DataManager.CurrentModelSet.Models.OfType<QuadriModel>())
+                    model.TaskModelChanged -= QuadriModel_TaskModelChanged;
+            }
+            UnregisterModelCallbacks();
+            UnregisterBinderCallbacks(m_CurrentlyExploredBinder);
         }
 
         private void SetupSelectionManagerConnection()
@@ -262,6 +271,7 @@ namespace Cyvovo.Novapoint.Core.UI
             Core.Binder binder = Novapoint.CurrentBinder;
             if (binder != m_CurrentlyExploredBinder)
             {
+                UnregisterModelCallbacks();
                 UnregisterBinderCallbacks(m_CurrentlyExploredBinder);
                 RegisterBinderCallbacks(binder);
                 m_CurrentlyExploredBinder = binder;

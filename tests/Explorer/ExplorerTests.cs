@@ -1,3 +1,9 @@
+using System.IO;
+using System.Windows.Forms;
+using Cyvovo.Core.Application;
+using Cyvovo.Novapoint.Core;
+using Cyvovo.Novapoint.Core.UI.ExplorerView;
+using Cyvovo.Novapoint.Tests.Model;
 using Cyvovo.Novapoint.Tests.Support;
 using Xunit;
 
@@ -25,6 +31,42 @@ namespace Cyvovo.Novapoint.Tests.Explorer
                     "    Sub Model",
                     "  Missing (file not found)",
                 }, rows);
+            }
+        }
+
+        [Fact]
+        public void AClosedExplorerNoLongerFollowsItsBinder()
+        {
+            string binder = ModelFiles.Write();
+            Binder opened;
+            using (var session = new ExplorerSession(binder))
+            {
+                opened = session.Binder;
+            }
+
+            // Saved after the explorer has gone: no explorer writes its expand state.
+            opened.Save();
+
+            Assert.False(File.Exists(Path.ChangeExtension(binder, ".TreeState")));
+        }
+
+        [Fact]
+        public void AnExplorerClosedBeforeItShowedABinderIsNotToldOfTheNextOnesChanges()
+        {
+            // An explorer that never showed a binder, closed; then the next one on a binder.
+            ExplorerSession.Start("/NoServer");
+            ApplicationBase.Instance.MainForm.Dispose();
+
+            ExplorerSession.Start("/NoServer", ModelFiles.Write());
+            using (Form mainForm = ApplicationBase.Instance.MainForm)
+            {
+                mainForm.Show();
+                ExplorerSession.Pump();
+
+                Novapoint.CurrentBinder.ActiveModel.Task(2).Name = "Drawings";
+
+                var tree = ExplorerSession.Find<VirtualExplorerTreeList>(mainForm);
+                Assert.Contains(tree.NodesIterator.All, node => node.GetDisplayText("Binder") == "Drawings");
             }
         }
     }

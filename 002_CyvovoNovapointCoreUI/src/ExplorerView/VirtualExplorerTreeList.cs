@@ -172,6 +172,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             MouseDown -= TreeListBase_MouseDown;
             MouseUp -= TreeListBase_MouseUp;
             ShownEditor -= VirtualExplorerTreeList_ShownEditor;            
+            UnsubscribeEvents();
         }
 
         private void VirtualExplorerTreeList_RowClick(object sender, DevExpress.XtraTreeList.RowClickEventArgs e)
@@ -1050,6 +1051,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         /// </summary>
         private void UnsubscribeEvents()
         {
+            ExplorerViewNodeBase.Changed -= BusinessNodeChanged;
+            ExplorerViewNodeBase.ImageAdded -= TreeListNodeBase_ImageAdded;
             BeforeExpand -= TreeListBase_BeforeExpand;
             VirtualTreeGetChildNodes -= OnGetChildNodes;
             VirtualTreeGetCellValue -= OnGetCellValue;
