@@ -226,15 +226,14 @@ namespace Cyvovo.Novapoint.Core.UI
 
         internal string CreateStateFilenameFromBinder(Binder binder)
         {
-            // Without a binder the result is an empty string. A binder file name that does not
-            // contain ".npbinder" is returned unchanged, which makes it the same as the binder
-            // file itself. An example is "Road.npbinder", which becomes "Road" followed by
-            // TreeState.FileExtension.
+            // Without a binder the result is an empty string. Otherwise the binder file's
+            // extension is replaced. An example is "Road.npbinder", which becomes "Road" followed
+            // by TreeState.FileExtension.
             string stateFilename = "";
             if (binder != null)
             {
                 stateFilename = binder.Filename;
-                stateFilename = stateFilename.Replace(".npbinder", TreeState.FileExtension);
+                stateFilename = Path.ChangeExtension(stateFilename, TreeState.FileExtension);
             }
 
             return stateFilename;

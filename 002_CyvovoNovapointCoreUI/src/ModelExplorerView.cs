@@ -306,7 +306,7 @@ namespace Cyvovo.Novapoint.Core.UI
             if (binder != null)
             {
                 stateFilename = binder.Filename;
-                stateFilename = stateFilename.Replace(".npbinder", ExplorerView.TreeListState.FileExtension);
+                stateFilename = System.IO.Path.ChangeExtension(stateFilename, ExplorerView.TreeListState.FileExtension);
             }
 
             return stateFilename;

@@ -35,6 +35,21 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         }
 
         [Fact]
+        public void ABinderWhoseExtensionIsInCapitalsKeepsItsTreeStateBesideIt()
+        {
+            string written = ModelFiles.Write();
+            string binder = Path.Combine(Path.GetDirectoryName(written), "Plan.NPBINDER");
+            File.Copy(written, binder);
+            using (var session = new ExplorerSession(binder))
+            {
+                session.Binder.Save();
+            }
+
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(binder), "Plan.TreeState")));
+            Assert.Equal("Project", Binder.Load(binder).Name);
+        }
+
+        [Fact]
         public void AClosedExplorerNoLongerFollowsItsBinder()
         {
             string binder = ModelFiles.Write();
