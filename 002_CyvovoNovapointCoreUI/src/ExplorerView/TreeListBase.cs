@@ -87,7 +87,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             if (m_EnableDragDrop)
             {
                 // Each time the property is set to true, a new manager is attached. The previous
-                // one is not disposed, so setting true twice attaches the handlers twice.
+                // one is disposed first, so setting true twice attaches the handlers once.
+                m_BehaviorManager?.Dispose();
                 m_BehaviorManager = new BehaviorManager();
                 m_BehaviorManager.Attach<DragDropBehavior>(this, v =>
                 {

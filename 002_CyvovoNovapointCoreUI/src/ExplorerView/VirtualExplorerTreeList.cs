@@ -1003,7 +1003,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             {
                 SkinElement skinElement = CommonSkins.GetSkin(UserLookAndFeel.Default)[CommonSkins.SkinFilterRowCard];
                 Color borderColor = skinElement.Border.All;
-                e.Graphics.DrawLine(new Pen(borderColor), new Point(e.ClipRectangle.Left, e.ClipRectangle.Top), new Point(e.ClipRectangle.Right, e.ClipRectangle.Top));
+                using (Pen pen = new Pen(borderColor))
+                    e.Graphics.DrawLine(pen, new Point(e.ClipRectangle.Left, e.ClipRectangle.Top), new Point(e.ClipRectangle.Right, e.ClipRectangle.Top));
             }
         }
 
@@ -1684,8 +1685,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                 MessageBox.Show("You need to select two features.");
                 return;
             }
-            QuadriFeatureItem featureItem0 = (QuadriFeatureItem)targets[0];
-            QuadriFeatureItem featureItem1 = (QuadriFeatureItem)targets[1];
+            QuadriFeatureItem featureItem0 = targets.OfType<QuadriFeatureItem>().First();
+            QuadriFeatureItem featureItem1 = targets.OfType<QuadriFeatureItem>().Last();
 
             if (QuadriItemServerState.ReadOnly == featureItem0.FeatureState || QuadriItemServerState.ReadOnly == featureItem1.FeatureState)
             {
