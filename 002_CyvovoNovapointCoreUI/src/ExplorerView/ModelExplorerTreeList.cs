@@ -50,7 +50,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         private const int m_statusReadonlyIndex = 3;
         /// <summary>
         /// Set once the single root binder has been handed out, so the first child request returns
-        /// the root list and later requests return real children.
+        /// the root list and later requests return real children. LoadTree clears it.
         /// </summary>
         private Boolean loadedBinder = false;
         private BindingList<Binder> m_Binder;
@@ -196,6 +196,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         {
             m_Binder = new BindingList<Binder>();
             m_Binder.Add(binder);
+            // The next root request returns the new root list, as on the first load.
+            loadedBinder = false;
             // In virtual mode the DataSource only has to be non-null to start loading. The actual
             // rows come from the root list in OnNavigationTreeListGetChildNodes.
             this.DataSource = new object();
@@ -290,7 +292,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                     // A feature type with no features to present is hidden, so an empty list gives
                     // a project node with no children.
                     QuadriFeatureSet quadriFeatureSet = FeatureTypesFeatureBuilder.GetFeaturesToPresent(featureType);
-                    if (quadriFeatureSet.Count > 0)
+                    if (quadriFeatureSet != null && quadriFeatureSet.Count > 0)
                     {
                         quadriFeatureTypes.Add(featureType);
                     }

@@ -55,8 +55,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                 return GetFeaturesAtTopLevel(Novapoint.ShowDeveloperInfo ? featureSet : featureSet.GetNonProxyFeatures());
             }
 
-            // Here featureSet is null. Callers such as HasChildren use .Count on the result
-            // without checking it.
+            // Here featureSet is null; callers check the result for null.
             return featureSet;
         }
 
@@ -101,7 +100,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                 return false;
             }
 
-            return GetFeaturesToPresent(ft).Count > 0;
+            QuadriFeatureSet set = GetFeaturesToPresent(ft);
+            return set != null && set.Count > 0;
         }
 
         /// <summary>
@@ -173,9 +173,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                             NodeBase node = child.Parent;
                             if (node == null)
                             {
-                                // Stops at the first node that is already detached. Any remaining
-                                // matches in the list are left in place.
-                                break;
+                                // Skips a node that is already detached; the remaining matches
+                                // are still removed.
+                                continue;
                             }
                             node.Children.Remove(child);
                         }
@@ -199,7 +199,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                         {
                             // Skips the add if the feature already sits under its feature-type
                             // node. A node found only under an association parent does not count,
-                            // so a top-level node is added as well.
+                            // so a top-level node is added as well, unless the check below finds a
+                            // "Has" parent.
                             if (child.Parent != null && object.Equals(feature.FeatureType, child.Parent.Tag))
                             {
                                 nodeFoundWithCorrectFeatureTypeParent = true;
@@ -212,10 +213,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                         }
                     }
 
-                    if ((Novapoint.ShowDeveloperInfo || !feature.IsProxy))
+                    // As in GetFeaturesAtTopLevel, a feature with a "Has" association parent is
+                    // listed only under that parent while associations are shown.
+                    QuadriFeatureSet parentSet = ModelExplorerView.ShowAssociationsBetweenFeatures ? feature.GetAssociationParents(QuadriAffiliationType.Has) : null;
+                    if ((Novapoint.ShowDeveloperInfo || !feature.IsProxy) && (parentSet == null || parentSet.Count == 0))
                     {
-                        // Appends the feature under its type node without checking for "Has"
-                        // parents, unlike GetFeaturesAtTopLevel.
                         Factory.BuildAndAddChild(feature.FeatureType, feature);
                     }
                 }
