@@ -131,10 +131,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                             NodeBase node = child.Parent;
                             if (node == null)
                             {
-                                // A node with no parent is not in the tree. The loop stops at the
-                                // first such node, so any later matches in the list are left in
-                                // place.
-                                break;
+                                // A node with no parent is not in the tree; it is skipped and any
+                                // later matches in the list are still removed.
+                                continue;
                             }
                             node.Children.Remove(child);
                         }

@@ -147,12 +147,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                     List<NodeBase> nodes = Factory.FindNodes(feature);
                     if (nodes != null)
                     {
-                        // Stops at the first node found with no parent, so later nodes in the list
-                        // are left in the tree.
+                        // Skips a node found with no parent; later nodes in the list are still
+                        // removed from the tree.
                         for (int i = 0; i < nodes.Count; i++)
                         {
                             NodeBase parentNode = nodes[i].Parent;
-                            if (parentNode == null) { break; }
+                            if (parentNode == null) { continue; }
                             parentNode.Children.Remove(nodes[i]);
                         }
                     }

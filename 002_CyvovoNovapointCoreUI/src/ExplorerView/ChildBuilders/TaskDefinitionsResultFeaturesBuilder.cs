@@ -51,6 +51,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
       if (m_RegisterCount == 0)
       {
         IDataManager dataManager = ApplicationBase.DataManager;
+        dataManager.ObjectsRemoved += DataManager_ObjectsRemoved;
       }
 
       m_RegisterCount++;
@@ -65,6 +66,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
       if (m_RegisterCount == 0)
       {
         IDataManager dataManager = ApplicationBase.DataManager;
+        dataManager.ObjectsRemoved -= DataManager_ObjectsRemoved;
       }
     }
 
@@ -102,13 +104,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
           if (handlingNodes != null)
           {
-            // A node without a parent stops the whole loop, not just this entry.
+            // A node without a parent is skipped; the other entries are still handled.
             for (int i = 0; i < handlingNodes.Count; i++)
             {
               NodeBase parentNode = handlingNodes[i].Parent;
               if (parentNode == null)
               {
-                break;//weird bug HCONNMASET-3772
+                continue;//weird bug HCONNMASET-3772
               }
               /*DDBGS - 17003 : After First round of Modifications Search Result Node is not getting refreshed*/
 
