@@ -70,38 +70,42 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             QuadriModel model = parent as QuadriModel;
             if (model != null)
             {
-                // These are anonymous lambdas that capture model. Each registration adds another
-                // set of handlers.
-                model.ObjectsAdded += (sender, args) =>
+                // Each registration adds another set of handlers; each is removed by the matching
+                // unregister call.
+                model.ObjectsAdded += QuadriModel_ObjectsAddedOrRemoved;
+                model.ObjectsRemoved += QuadriModel_ObjectsAddedOrRemoved;
+                model.BatchUpdatePerformed += QuadriModel_BatchUpdatePerformed;
+            }
+        }
+
+        private void QuadriModel_ObjectsAddedOrRemoved(object sender, ObjectModelEventArgs args)
+        {
+            QuadriModel model = sender as QuadriModel;
+            if (model == null)
+            {
+                return;
+            }
+
+            foreach (IObjectBase obj in args.ObjectCollection)
+            {
+                QuadriSubModelNotificationItem subModelItem = obj as QuadriSubModelNotificationItem;
+                if (subModelItem != null)
                 {
-                    foreach (IObjectBase obj in args.ObjectCollection)
-                    {
-                        QuadriSubModelNotificationItem subModelItem = obj as QuadriSubModelNotificationItem;
-                        if (subModelItem != null)
-                        {
-                            // The whole sub-model child is rebuilt from the project of the
-                            // notifying sub-model, instead of adding or removing one node.
-                            Factory.BuildAndReplaceChildType(model, subModelItem.SubModel.Model.Project.GetAllSubModels());
-                        }
-                    }
-                };
-                model.ObjectsRemoved += (sender, args) =>
-                {
-                    foreach (IObjectBase obj in args.ObjectCollection)
-                    {
-                        QuadriSubModelNotificationItem subModelItem = obj as QuadriSubModelNotificationItem;
-                        if (subModelItem != null)
-                        {
-                            Factory.BuildAndReplaceChildType(model, subModelItem.SubModel.Model.Project.GetAllSubModels());
-                        }
-                    }
-                };
-                // A batch update may carry no per-object notices, so the list is rebuilt from this
-                // model's own project.
-                model.BatchUpdatePerformed += (sender, args) =>
-                {
-                    Factory.BuildAndReplaceChildType(model, model.Project.GetAllSubModels());
-                };
+                    // The whole sub-model child is rebuilt from the project of the
+                    // notifying sub-model, instead of adding or removing one node.
+                    Factory.BuildAndReplaceChildType(model, subModelItem.SubModel.Model.Project.GetAllSubModels());
+                }
+            }
+        }
+
+        // A batch update may carry no per-object notices, so the list is rebuilt from this
+        // model's own project.
+        private void QuadriModel_BatchUpdatePerformed(object sender, ObjectModelBatchEventArgs args)
+        {
+            QuadriModel model = sender as QuadriModel;
+            if (model != null)
+            {
+                Factory.BuildAndReplaceChildType(model, model.Project.GetAllSubModels());
             }
         }
 
@@ -112,14 +116,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             QuadriModel model = parent as QuadriModel;
             if (model != null)
             {
-                // These subtract new lambda instances, so the handlers attached in
-                // RegisterParentEventHandlers stay subscribed.
-                model.ObjectsAdded -= (sender, args) =>
-                {
-                };
-                model.ObjectsRemoved -= (sender, args) =>
-                {
-                };
+                model.ObjectsAdded -= QuadriModel_ObjectsAddedOrRemoved;
+                model.ObjectsRemoved -= QuadriModel_ObjectsAddedOrRemoved;
+                model.BatchUpdatePerformed -= QuadriModel_BatchUpdatePerformed;
             }
         }
     }

@@ -96,12 +96,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             List<NodeBase> nodes = Factory.FindNodes(qm);
             if(nodes == null) { return; }
             QuadriFeatureQuery quadriFeatureQuery = null;
-            // These flags are not reset per parent node, so once a query is found under one node
-            // it counts as found for the later nodes too.
+            // These flags are reset per parent node, so each node gets the query nodes it lacks.
             bool foundQuadriFeatureQuery = false;
             bool foundNetElementQuery = false;
             foreach (NodeBase parentNode in nodes)
             {
+                foundQuadriFeatureQuery = false;
+                foundNetElementQuery = false;
                 NodeBase[] queryNodes = parentNode.Children.FindAllNodesOfType(typeof(QueryNode));
                 foreach(NodeBase queryNode in queryNodes)
                 {
@@ -123,12 +124,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                 }
                 else
                 {
-                    QuadriFeatureQuery quadriFeatureQuery2 = new QuadriFeatureQuery(qm.ModelId);
+                    QuadriFeatureQuery quadriFeatureQuery2 = new QuadriFeatureQuery(qm.ModelId) { SelectAll = true };
                     Factory.BuildAndAddChild(qm, quadriFeatureQuery2);
                 }
                 if (!foundNetElementQuery)
                 {
-                    QuadriNetElementQuery netElementQuery = new QuadriNetElementQuery(qm.ModelId);
+                    QuadriNetElementQuery netElementQuery = new QuadriNetElementQuery(qm.ModelId) { SelectAll = true };
                     Factory.BuildAndAddChild(qm, netElementQuery);
                 }
             }

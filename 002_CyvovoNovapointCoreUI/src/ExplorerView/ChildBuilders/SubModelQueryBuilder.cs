@@ -133,9 +133,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
       foreach (NodeBase node in nodes)
       {
-       
-        // The two flags are set outside the node loop, so once one node has a query of a kind,
-        // later nodes are treated as having it too.
+        // The two flags are reset for each node, so each node gets the queries it lacks.
+        hasFeaturesQuery = false;
+        hasNetElementQuery = false;
         foreach (NodeBase queryNode in node.Children.FindAllNodesOfType(typeof(QueryNode)))
         {
           QuadriSubModelQuery tag = queryNode.Tag as QuadriSubModelQuery;
@@ -217,8 +217,15 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
     /// </summary>
     private void QuadriModelBatchUpdatePerformed(object sender, ObjectModelBatchEventArgs e)
     {     
-      // The sender is cast to QuadriSubModel; if it is not one, a null sub-model is passed on.
-      UpdateQueriesOnModel(sender as QuadriSubModel);
+      // The sender is the owning model; every one of its sub-models is refreshed.
+      QuadriModel model = sender as QuadriModel;
+      if (model != null)
+      {
+        foreach (QuadriSubModel subModel in model.Project.GetAllSubModels())
+        {
+          UpdateQueriesOnModel(subModel);
+        }
+      }
     }
 
     private void QuadriModelObjectsAddedOrRemoved(object sender, ObjectModelEventArgs e)

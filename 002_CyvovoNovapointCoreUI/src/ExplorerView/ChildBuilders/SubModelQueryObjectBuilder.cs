@@ -143,7 +143,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
               {
                 if (node.InstanceCount == 0)
                 {
-                  IQuery handlingQuery = FindSubModelQuery(node.FeatureType.Model, typeof(QuadriFeatureQuery));
+                  IQuery handlingQuery = FindSubModelQuery(node.SubModel, typeof(QuadriFeatureQuery));
 
                   if (handlingQuery != null)
                   {
@@ -162,7 +162,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
         if (affectedNetElement != null)
         {
           /*  The handling query can be null if the query is not being kept track of at the moment (not in the nodetree).  */
-          IQuery handlingQuery = FindSubModelQuery(affectedNetElement.Model, typeof(QuadriNetElementQuery));
+          IQuery handlingQuery = FindSubModelQuery(affectedNetElement.Project as QuadriSubModel, typeof(QuadriNetElementQuery));
 
           if (handlingQuery != null)
           {
@@ -193,7 +193,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
         }
         else
         {
-          IQuery handlingQuery = FindSubModelQuery(featureType.Model, typeof(QuadriFeatureQuery));
+          IQuery handlingQuery = FindSubModelQuery(featureType.Project as QuadriSubModel, typeof(QuadriFeatureQuery));
 
           if (handlingQuery != null)
           {
@@ -208,7 +208,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
         if (affectedNetElement != null)
         {
           /*  The handling query can be null if the query is not being kept track of at the moment*/
-          IQuery handlingQuery = FindSubModelQuery(affectedNetElement.Model, typeof(QuadriNetElementQuery));
+          IQuery handlingQuery = FindSubModelQuery(affectedNetElement.Project as QuadriSubModel, typeof(QuadriNetElementQuery));
 
           if (handlingQuery != null)
           {
@@ -221,15 +221,20 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
     #endregion
 
     /// <summary>
-    /// Returns the first sub-model query of the model whose wrapped query is exactly the given
-    /// type; subclasses do not match. Null when no such query is tracked.
+    /// Returns the first query of the given sub-model whose wrapped query is exactly the given
+    /// type; subclasses do not match. Null when no such query is tracked, or for no sub-model.
     /// </summary>
-    private IQuery FindSubModelQuery(IModel model, Type type)
+    private IQuery FindSubModelQuery(QuadriSubModel subModel, Type type)
     {
-      foreach (IQuery affectedQuery in FindQueriesForModel(model))
+      if (subModel == null)
+      {
+        return null;
+      }
+
+      foreach (IQuery affectedQuery in FindQueriesForModel(subModel.Model))
       {
         QuadriSubModelQuery affectedSubModelQuery = affectedQuery as QuadriSubModelQuery;
-        if (affectedSubModelQuery != null && affectedSubModelQuery.WrappedQuery.GetType() == type)
+        if (affectedSubModelQuery != null && affectedSubModelQuery.SubModelGuid == subModel.GUID && affectedSubModelQuery.WrappedQuery.GetType() == type)
         {
           return affectedQuery;
         }
