@@ -19,9 +19,16 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
         /// <param name="parent">The control that shows the node.</param>
         protected ModelNodeBase(IModel model, ModelExplorerControl parent) : base(model, parent)
         {
-            // Subscribes to modification events for the whole life of the node. This is also where
+            // Subscribes to modification events until UnregisterEventHandlers. This is also where
             // a null tag fails, before Text is ever read.
             Model.ModifiedChanged += new EventHandler(Model_ModifiedChanged);
+        }
+
+        protected override void UnregisterEventHandlers(object tag)
+        {
+            base.UnregisterEventHandlers(tag);
+
+            Model.ModifiedChanged -= new EventHandler(Model_ModifiedChanged);
         }
 
         private void Model_ModifiedChanged(object sender, EventArgs e)

@@ -45,9 +45,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
                 if (m_CurrentInstanceCount == UnknownInstanceCount)
                 {
                     int count = 0;
-                    // This throws if the task has never run, since LastExecution would then be
-                    // null.
-                    var resultqueryobject = m_taskdefTup.Item1.LastExecution.ResultQuery;
+                    // A task that has not run (no LastExecution) counts as zero.
+                    var resultqueryobject = m_taskdefTup.Item1.LastExecution?.ResultQuery;
                     if (resultqueryobject != null)
                     {
                         var result = ApplicationBase.DataManager.RunQueryInMemory(resultqueryobject);
