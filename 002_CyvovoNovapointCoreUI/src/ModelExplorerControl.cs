@@ -145,6 +145,8 @@ namespace Cyvovo.Novapoint.Core.UI
         {
             // Required for Windows Forms Component Designer support
             container.Add(this);
+            // As in the default constructor, the wrappers are registered before the builders.
+            RegisterInternalActions();
             InitializeComponent();
 
             InitializeModelExplorer();
@@ -537,7 +539,8 @@ namespace Cyvovo.Novapoint.Core.UI
             // This waits at most 300000 ms, which is 5 minutes. The log file is then opened even
             // if the dump is still running.
             process.WaitForExit(300000); // 5 min max
-            Process.Start(filenameWithoutExtension + ".log");
+            process.Dispose();
+            Process.Start(filenameWithoutExtension + ".log")?.Dispose();
         }
 
         [ActionMethod(" Debug: Open project in QMM")]
@@ -1532,6 +1535,8 @@ namespace Cyvovo.Novapoint.Core.UI
                 return;
             }
 
+            // The hover delay below restarts only when the pointer reaches another row.
+            bool rowChanged = (m_targetRow != targetRow);
             m_targetRow = targetRow;
 
             // Scroll the tree if the mouse is above or beneith the viewport.
@@ -1568,30 +1573,34 @@ namespace Cyvovo.Novapoint.Core.UI
                 Cursor.Current = cursorDrag;
                 FocusedElement = targetRow;
 
-                ModelExplorerControl_KillTimer();
-                // A new one-shot timer is created on every DragOver that can drop. This restarts
-                // the 500 ms hover delay, so a target row expands only after the pointer has
-                // stayed over a droppable row for half a second.
-                m_Timer = new Timer();
+                if (rowChanged)
+                {
+                    ModelExplorerControl_KillTimer();
+                    // A new one-shot timer is created when the pointer reaches a droppable
+                    // row. This restarts the 500 ms hover delay, so a target row expands only
+                    // after the pointer has stayed over it for half a second.
+                    m_Timer = new Timer();
 
-                // Needed to the anonymous method inner scope
-                GridRow gr = targetRow;
+                    // Needed to the anonymous method inner scope
+                    GridRow gr = targetRow;
 
-                m_Timer.Tick += (object sender2, EventArgs e2) =>
-                    {
-                        // The null check stops a tick from acting after the timer was killed by
-                        // DragLeave, by a drop, or by moving over a row that cannot take the drop.
-                        if (m_Timer != null)
+                    m_Timer.Tick += (object sender2, EventArgs e2) =>
                         {
-                            gr.Expanded = true;
-                            Refresh();
+                            // The null check stops a tick from acting after the timer was killed
+                            // by DragLeave, by a drop, or by moving over a row that cannot take
+                            // the drop.
+                            if (m_Timer != null)
+                            {
+                                gr.Expanded = true;
+                                Refresh();
 
-                            m_Timer.Stop();
-                            m_Timer = null;
-                        }
-                    };
-                m_Timer.Interval = 500;
-                m_Timer.Start();
+                                m_Timer.Stop();
+                                m_Timer = null;
+                            }
+                        };
+                    m_Timer.Interval = 500;
+                    m_Timer.Start();
+                }
             }
             else
             {
