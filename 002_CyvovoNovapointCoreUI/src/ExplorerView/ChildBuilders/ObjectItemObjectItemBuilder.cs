@@ -70,8 +70,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             QuadriFeatureItem feature = parent as QuadriFeatureItem;
             if (feature != null)
             {
-                // Computes the full child list just to test whether it is empty.
-                return GetFeatureChildren(feature).Count > 0;
+                // Computes the full child list just to test whether it is empty. A feature
+                // without association children may still be a reference link with net elements.
+                if (GetFeatureChildren(feature).Count > 0)
+                {
+                    return true;
+                }
             }
 
             QuadriRefLink refLink = parent as QuadriRefLink;
