@@ -362,6 +362,24 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             }
         }
 
+        [Fact]
+        public void TasksAddedToAFolderOrCompositeNotShownYet_ShowWithTheOthersWhenExpanded()
+        {
+            string road = s_Road.Replace("<Task Id='4' Name='Locked'", "<Folder Id='20' Name='Inner'><Task Id='21' Name='Kerb' Tag='KERB'/></Folder>" +
+                "<Composite Id='22' Name='Deck' Tag='DECK'><Task Id='23' Name='Slab' Tag='SLAB'/></Composite><Task Id='4' Name='Locked'");
+            using (var session = Open(WriteBinder(road)))
+            {
+                QuadriModel model = session.Binder.ActiveModel;
+                ((ModelSet)session.Binder).ActiveModel = session.Binder.Models[1];
+
+                model.Folder(20).CreateTaskFolder("Drain");
+                model.Folder(22).CreateTaskFolder("Joints");
+                Expand(session, "Design", "Inner", "Deck");
+
+                Assert.Equal("Alignment/Deck/  Joints/  Slab/Inner/  Drain/  Kerb/Locked", RowsBelow(session, "Design"));
+            }
+        }
+
         [Theory]
         [InlineData("", "Tasks/  Archive/  Design/  Road/  Site/Sub Model")]
         [InlineData("Project+[Road+[Tasks+[Design+],Sub Model+]]", "Tasks/  Archive/  Design/    Alignment/    Locked/  Road/  Site/Sub Model/  Part A")]

@@ -136,14 +136,15 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
     }
 
     /// <summary>
-    /// The child list is created on demand. The node type is chosen from most specific to least:
-    /// composite before plain definition, and plain definition before task type.
+    /// Children that were never built are left to GetChildren, which builds them from the current
+    /// sub task types. The node type is chosen from most specific to least: composite before plain
+    /// definition, and plain definition before task type.
     /// </summary>
     public override void AddChild(object child)
     {
       if (this.m_Children == null)
       {
-        this.m_Children = new System.ComponentModel.BindingList<ExplorerViewNodeBase>();
+        return;
       }
       if (child is QuadriTaskFolder)
       {

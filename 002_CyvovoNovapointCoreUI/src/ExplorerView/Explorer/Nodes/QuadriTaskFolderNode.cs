@@ -189,8 +189,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
 
         /// <summary>
-        /// Unlike removal, adding calls AddChildInternal, which creates the child list if it is
-        /// missing. This can build a partial list before the first GetChildren call.
+        /// Like removal, adding only matters when children were already built; AddChildInternal
+        /// leaves a missing child list to the next GetChildren call.
         /// </summary>
         private void TaskFolder_SubTaskTypeAdded(object sender, QuadriTaskTypeEventArgs e)
         {
@@ -219,7 +219,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         private void AddChildInternal(object child)
         {
             if (m_Children == null)
-                m_Children = new BindingList<ExplorerViewNodeBase>();
+                return;
 
             if (child is QuadriTaskFolder)
             {
