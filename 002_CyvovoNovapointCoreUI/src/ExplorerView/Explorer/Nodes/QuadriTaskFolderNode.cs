@@ -120,8 +120,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             TaskFolder.SubTaskTypeRemoved -= TaskFolder_SubTaskTypeRemoved;
             TaskFolder.Changed -= TaskFolder_Changed;
 
-            // Once the folder is no longer alive, its Model is not touched when detaching.
-            if (TaskFolder.IsAlive && TaskFolder.Model != null)
+            if (TaskFolder.Model != null)
             {
                 TaskFolder.Model.TaskModelChanged -= ModelTaskModelChanged;
             }
