@@ -41,8 +41,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         }
 
         /// <summary>
-        /// Subscribes to the binder's events as soon as the node is built, so models added before
-        /// the children list is built still raise ModelAdded.
+        /// Subscribes to the binder's events as soon as the node is built; models added or removed
+        /// before the children list is built are left to GetChildren.
         /// </summary>
         public BinderNode(object tag, TreeListBase owner) : base(tag, owner)
         {
@@ -62,11 +62,15 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         }
 
         /// <summary>
-        /// Only events from this node's own binder are handled. The first child whose Tag equals
-        /// the removed model is dropped from both the list and the base tree.
+        /// Only events from this node's own binder are handled, and only once the children list is
+        /// built. The first child whose Tag equals the removed model is dropped from both the list
+        /// and the base tree.
         /// </summary>
         private void ModelRemoved(Object sender, ModelSetEventArgs e)
         {
+            if (m_Children == null)
+                return;
+
             IModel model = e.Model;
             Binder binder = sender as Binder;
             ExplorerViewNodeBase deleteNode = null;
@@ -91,11 +95,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         }
 
         /// <summary>
-        /// Adds a child for a model added to this node's binder. It uses m_Children directly, which
-        /// stays null until GetChildren has run.
+        /// Adds a child for a model added to this node's binder. Until GetChildren has run
+        /// m_Children stays null, and GetChildren then builds a child for every model.
         /// </summary>
         private void ModelAdded(Object sender, ModelSetEventArgs e)
         {
+            if (m_Children == null)
+                return;
+
             IModel model = e.Model;
             Binder binder = sender as Binder;
             if (binder != null && model != null && binder.Equals(this.Binder))
