@@ -76,16 +76,17 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         }
 
         /// <summary>
-        /// Replaces the task-root child after the model reloads its tasks. The loop body runs at
-        /// most once because of the break. Feature, net-element and sub-model children stay as they
-        /// are.
+        /// Replaces the task-root child after the model reloads its tasks; children never built are
+        /// left to GetChildren. The task-root child is kept first, as GenerateChildren puts it, so
+        /// the loop body, which runs at most once because of the break, finds it. Feature,
+        /// net-element and sub-model children stay as they are.
         /// </summary>
         private void Model_TaskModelReloaded(object sender, EventArgs e)
         {
             if (Model.TaskRoot != null)
             {
                 if (m_Children == null)
-                    m_Children = new BindingList<ExplorerViewNodeBase>();
+                    return;
 
                 foreach (ExplorerViewNodeBase child in m_Children)
                 {
@@ -103,7 +104,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                         // cast in GenerateChildren.
                         QuadriCompositeTaskDefinition root = (QuadriCompositeTaskDefinition)Model.TaskRoot;
                         QuadriCompositeTaskDefinitionNode childNode = new QuadriCompositeTaskDefinitionNode(root, Owner);
-                        m_Children.Add(childNode);
+                        m_Children.Insert(0, childNode);
                     }
                     // Raised whether or not a task node was replaced, so the tree refreshes after
                     // any reload that reaches this point.
