@@ -196,15 +196,15 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             m_Children = new BindingList<ExplorerViewNodeBase>();
             m_ChildrenHashCodes = new Dictionary<int, QuadriFeatureTypeNode>();
 
-            // Direct cast: a model that is not a QuadriModel throws here. A null model is checked
-            // only in the whole-project branch; the submodel branch would throw on it.
+            // Direct cast: a model that is not a QuadriModel throws here. A model that cannot be
+            // found leaves the node without children.
             QuadriModel model = (QuadriModel)ApplicationBase.DataManager.FindModel(Features.ModelId);
 
             QuadriSubModelQuery query = Features as QuadriSubModelQuery;
 
             // Only the first submodel with a matching GUID is used; with no match the node has no
             // children.
-            if (query != null) // Show only submodel
+            if (query != null && model != null) // Show only submodel
             {
                 List<QuadriSubModel> submodelLst = model.Project.GetAllSubModels();
                 foreach (QuadriSubModel submodel in submodelLst)
@@ -255,9 +255,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 
         public override void AddChild(object newItem)
         {
+            // Children never built are left to GetChildren, which builds them all.
             if(m_Children == null)
             {
-                m_Children = new BindingList<ExplorerViewNodeBase>();
+                return;
             }
             if (m_ChildrenHashCodes == null)
             {
