@@ -271,6 +271,16 @@ namespace Cyvovo.Novapoint.Tests.Explorer
         }
 
         [Fact]
+        public void ASubModelOfTheActiveSharedModel_HasTheActiveSharedIcon()
+        {
+            using (var session = Open(WriteBinder(s_Road.Replace("TypeRegistry='NVDB'", "TypeRegistry='NVDB' Category='Server'"))))
+            {
+                Expand(session, "Sub Model");
+                Assert.Contains("      Part A quadri_model_shared_16 [|]", Painted(session));
+            }
+        }
+
+        [Fact]
         public void Refresh_ReloadsTheTree()
         {
             using (var session = Open(WriteBinder()))

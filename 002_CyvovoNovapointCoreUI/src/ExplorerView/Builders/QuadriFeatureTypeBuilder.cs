@@ -177,7 +177,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Builders
             QuadriFeatureTypeItem ft = obj as QuadriFeatureTypeItem;
             QuadriFeatureSet featureSet = FeatureTypesFeatureBuilder.GetFeaturesToPresent(ft);
 
-            if ((featureSet.Count > 0) && MatchesSearchString(ft, featureSet))
+            if ((featureSet != null) && (featureSet.Count > 0) && MatchesSearchString(ft, featureSet))
             {
                return true;
             }

@@ -250,7 +250,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                   IModel lActiveModel = ApplicationBase.DataManager.ActiveModel;
                   // A shared model uses the active icon only while it is the active model;
                   // otherwise it uses the inactive variant.
-                  path = lActiveModel == SubModel ? QuadriSubModelNode.ImageQuadriModelShared :
+                  path = lActiveModel == SubModel.Model ? QuadriSubModelNode.ImageQuadriModelShared :
                      QuadriSubModelNode.ImageQuadriModelSharedInactive;
                   break;
                case QuadriModelCategory.Reference:
