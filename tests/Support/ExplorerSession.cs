@@ -27,11 +27,6 @@ namespace Cyvovo.Novapoint.Tests.Support
             Pump();
             View = Find<ModelExplorerView>(MainForm);
             Tree = Find<VirtualExplorerTreeList>(View);
-            // The nodes tell every tree of a change through a static event. The program has one
-            // explorer for its life; trees of earlier tests' windows stop listening here (one that
-            // never loaded a binder would fail on it).
-            var changed = typeof(ExplorerViewNodeBase).GetField("Changed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            changed.SetValue(null, Delegate.Combine(((Delegate)changed.GetValue(null)).GetInvocationList().Where(handler => handler.Target == Tree).ToArray()));
         }
 
         public NovapointProfessional Application { get; }
