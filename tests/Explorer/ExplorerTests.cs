@@ -1,8 +1,6 @@
 using System.IO;
-using System.Windows.Forms;
 using Cyvovo.Core.Application;
 using Cyvovo.Novapoint.Core;
-using Cyvovo.Novapoint.Core.UI.ExplorerView;
 using Cyvovo.Novapoint.Tests.Model;
 using Cyvovo.Novapoint.Tests.Support;
 using Xunit;
@@ -72,16 +70,11 @@ namespace Cyvovo.Novapoint.Tests.Explorer
             ExplorerSession.Start("/NoServer");
             ApplicationBase.Instance.MainForm.Dispose();
 
-            ExplorerSession.Start("/NoServer", ModelFiles.Write());
-            using (Form mainForm = ApplicationBase.Instance.MainForm)
+            using (var session = new ExplorerSession(ModelFiles.Write()))
             {
-                mainForm.Show();
-                ExplorerSession.Pump();
+                session.Binder.ActiveModel.Task(2).Name = "Drawings";
 
-                Novapoint.CurrentBinder.ActiveModel.Task(2).Name = "Drawings";
-
-                var tree = ExplorerSession.Find<VirtualExplorerTreeList>(mainForm);
-                Assert.Contains(tree.NodesIterator.All, node => node.GetDisplayText("Binder") == "Drawings");
+                Assert.Contains(session.Tree.NodesIterator.All, node => node.GetDisplayText("Binder") == "Drawings");
             }
         }
     }
