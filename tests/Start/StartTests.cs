@@ -151,8 +151,8 @@ namespace Cyvovo.Novapoint.Tests.Start
         }
 
         [Theory]
-        [InlineData("003_CyvovoNovapoint", "Novapoint", "Novapoint")]
-        [InlineData("004_CyvovoNovapoint", "NovapointViewer", "Novapoint Viewer")]
+        [InlineData("Novapoint", "Novapoint", "Novapoint")]
+        [InlineData("NovapointViewer", "NovapointViewer", "Novapoint Viewer")]
         public void TheProgramSetsItsLogUpSaysNoLicenceIsAvailableAndEnds(string folder, string program, string title)
         {
             string directory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", folder, "bin", "Debug", "net48"));
