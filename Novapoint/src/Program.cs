@@ -72,7 +72,7 @@ namespace Cyvovo.Novapoint
             {
                 NovapointAccessManagerSetup.InitAccessManager(license, environment);
 
-                m_Log.Info(string.Format("Quadri for Windows is starting..."));
+                m_Log.Info("Quadri for Windows is starting...");
 
                 // The handler replaces the settings client on every access change, so it always
                 // uses the URL and retry count from the current EnvironmentInfo.
@@ -88,8 +88,7 @@ namespace Cyvovo.Novapoint
 
                 // The skin assembly is registered before NovapointProfessional is built. The style
                 // "Quadri 2020" is selected only after form skins are enabled.
-                System.Reflection.Assembly trimbleSkinAssembly = typeof(DevExpress.UserSkins.TrimbleSkins).Assembly;
-                DevExpress.Skins.SkinManager.Default.RegisterAssembly(trimbleSkinAssembly);
+                DevExpress.Skins.SkinManager.Default.RegisterAssembly(typeof(DevExpress.UserSkins.TrimbleSkins).Assembly);
                 var novapoint = new NovapointProfessional(license, environment);
 
                 DevExpress.UserSkins.BonusSkins.Register();
@@ -160,12 +159,12 @@ namespace Cyvovo.Novapoint
 
         private static bool AlreadyStarted()
         {
-            bool result;
+            bool createdNew;
             // The mutex is held in a static field so it stays alive for the whole process; if it
             // were only a local, it could be collected and a second copy could start. The first
             // owner gets createdNew true, so later launches see false and return true here.
-            m_SingleInstance = new Mutex(true, "NovapointBase", out result);
-            return !result;
+            m_SingleInstance = new Mutex(true, "NovapointBase", out createdNew);
+            return !createdNew;
         }
 
         private static void SetLogger()
