@@ -104,8 +104,7 @@ namespace Cyvovo.Novapoint
 
                 // The skin assembly is registered before the viewer and skin style are set up, so
                 // the named style below can be resolved from it.
-                var trimbleSkinAssembly = typeof(TrimbleSkins).Assembly;
-                SkinManager.Default.RegisterAssembly(trimbleSkinAssembly);
+                SkinManager.Default.RegisterAssembly(typeof(TrimbleSkins).Assembly);
 
                 //Initialize core Novapoint begin after access management
                 var viewerApp = new NovapointViewer(licensing, environment);
