@@ -39,11 +39,11 @@ namespace Cyvovo.Novapoint.Core
                 meta.SourceFormat = textReader.GetAttribute("sourceFormat");
                 meta.SourceVersion = textReader.GetAttribute("sourceVersion");
                 meta.SourceModelVersion = textReader.GetAttribute("sourceModelVersion");
-                meta.SourceCompability = setComabilityFromString(textReader.GetAttribute("sourceCompatibility"));
+                meta.SourceCompatibility = ParseCompatibility(textReader.GetAttribute("sourceCompatibility"));
                 meta.DestinationFormat = textReader.GetAttribute("destinationFormat");
                 meta.DestinationVersion = textReader.GetAttribute("destinationVersion");
                 meta.DestinationModelVersion = textReader.GetAttribute("destinationModelVersion");
-                meta.DestinationCompability = setComabilityFromString(textReader.GetAttribute("destinationCompatibility"));
+                meta.DestinationCompatibility = ParseCompatibility(textReader.GetAttribute("destinationCompatibility"));
               }
             }
           }
@@ -61,9 +61,9 @@ namespace Cyvovo.Novapoint.Core
     /// Anything unrecognised, including null or different casing such as "exact", falls back to
     /// Exact.
     /// </summary>
-    private static CompatibilityEnum setComabilityFromString(string compability) 
+    private static CompatibilityEnum ParseCompatibility(string compatibility) 
     { 
-      switch (compability)
+      switch (compatibility)
       {
         case "Exact":
           return CompatibilityEnum.Exact;

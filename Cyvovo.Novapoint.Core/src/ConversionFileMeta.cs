@@ -12,8 +12,8 @@ namespace Cyvovo.Novapoint.Core
      /// <summary>
      /// Compatibility values default to Exact when the attribute is absent or unrecognised.
      /// </summary>
-     public CompatibilityEnum SourceCompability { get; set; }
-     public CompatibilityEnum DestinationCompability { get; set; }
+     public CompatibilityEnum SourceCompatibility { get; set; }
+     public CompatibilityEnum DestinationCompatibility { get; set; }
      public string DestinationFormat { get; set; }
      public string DestinationVersion { get; set; }
      public string DestinationModelVersion { get; set; }

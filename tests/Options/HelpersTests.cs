@@ -241,7 +241,7 @@ namespace Cyvovo.Novapoint.Tests.Options
             Assert.Equal(new[] { "Roads", "Road rules", "NVDB", "2.13", "19", "Quadri", "20", null, "NVDB FC", "Q FC" },
                          new[] { meta.Name, meta.Description, meta.SourceFormat, meta.SourceVersion, meta.SourceModelVersion, meta.DestinationFormat,
                                  meta.DestinationVersion, meta.DestinationModelVersion, meta.SourceFeatureCatalog, meta.DestinationFeatureCatalog });
-            Assert.Equal(new[] { CompatibilityEnum.Both, CompatibilityEnum.Exact }, new[] { meta.SourceCompability, meta.DestinationCompability });
+            Assert.Equal(new[] { CompatibilityEnum.Both, CompatibilityEnum.Exact }, new[] { meta.SourceCompatibility, meta.DestinationCompatibility });
             Assert.Null(ConversionFileHelper.PreReadConversionFileMeta(OptionsEnvironment.FileWith("malformed.xml", "<Rules><ConversionFile name='x'>")));
             Assert.Null(ConversionFileHelper.PreReadConversionFileMeta(OptionsEnvironment.FileWith("dtd.xml", "<!DOCTYPE Rules []><Rules/>")));
             Assert.Null(ConversionFileHelper.PreReadConversionFileMeta(Path.Combine(s_Root, "no-such.xml")).Name);
