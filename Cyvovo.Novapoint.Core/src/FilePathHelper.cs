@@ -131,7 +131,7 @@ namespace Cyvovo.Novapoint.Core
         /// Retrieve a list of User Defined AFP Rule Set paths.
         /// </summary>
         /// <returns>A list of File paths (Might be empty, but never <code>null</code></returns>
-        internal static IList<string> PathsToUserDefinedAfpRuleSetAs()
+        internal static IList<string> PathsToUserDefinedAfpRuleSets()
         {
             return TranslatePaths(FilePath.Default.FolderAFPRuleSetsUserDefinded);
         }
@@ -244,8 +244,7 @@ namespace Cyvovo.Novapoint.Core
                 string envVar = path.Substring(startToken + 1, endToken - (startToken + 1));
                 try
                 {
-                    string varValue = TranslateEnvironmentVariable(envVar);
-                    builder.Append(varValue);
+                    builder.Append(TranslateEnvironmentVariable(envVar));
                 }
                 catch (ArgumentException x)
                 {
@@ -341,10 +340,9 @@ namespace Cyvovo.Novapoint.Core
         /// </summary>
         public static string GetFirstServerConnSearchPath()
         {
-            List<string> pathList = ServerConnSearchPathList();
             // First() throws InvalidOperationException when the setting holds no non-empty
             // entries.
-            return pathList.First();
+            return ServerConnSearchPathList().First();
         }
 
         /// <summary>
@@ -357,8 +355,7 @@ namespace Cyvovo.Novapoint.Core
         {
             // The values come straight from GetSpecialFolder and may be empty or null. No entry is
             // left out.
-            Dictionary<string, string> dict =
-                new Dictionary<string, string>
+            return new Dictionary<string, string>
                     {
                         { AppPathName, GetSpecialFolder(AppPathName) },
                         { UserDataPathName, GetSpecialFolder(UserDataPathName) },
@@ -366,8 +363,6 @@ namespace Cyvovo.Novapoint.Core
                         { MyDocumentsName, GetSpecialFolder(MyDocumentsName) },
                         { LocalApplicationDataName, GetSpecialFolder(LocalApplicationDataName) }
                     };
-
-            return dict;
         }
 
         /// <summary>

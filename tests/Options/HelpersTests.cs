@@ -35,7 +35,7 @@ namespace Cyvovo.Novapoint.Tests.Options
             Assert.Equal(new[] { Path.Combine(s_Root, "from-variable") + "/textures", EnvironmentBase.UserDataPath },
                          FilePathHelper.PathsToUserDefinedTextures());
             Assert.Equal(new[] { Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/rules" },
-                         FilePathHelper.PathsToUserDefinedAfpRuleSetAs());
+                         FilePathHelper.PathsToUserDefinedAfpRuleSets());
             Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\qg4",
                          FilePathHelper.DownloadFromServerDefaultDownloadPath);
             Assert.Equal(new[] { "AppPath", "UserDataPath", "TempPath", "MyDocuments", "LocalApplicationData" },
