@@ -387,9 +387,8 @@ namespace Cyvovo.Novapoint.Core
                 // XmlException.
                 var pid = Int32.Parse(fcElement.GetTextOfRequiredChildElement(TAG_PID));
                 var producer = fcElement.GetTextOfRequiredChildElement(TAG_PRODUCER);
-                FeatureCatalogId result = new FeatureCatalogId(pid, producer);
 
-                return result;
+                return new FeatureCatalogId(pid, producer);
             }
         }
 
@@ -678,17 +677,17 @@ namespace Cyvovo.Novapoint.Core
             // The element is fetched as not mandatory, but if it is absent, the next calls throw
             // ArgumentNullException, so a TargetModel element is effectively required.
             var targetModel = TargetModelVersionInfo.CreateFromXml(targetModelElement);
-            var targetFeatureCatalog = targetModelElement.SelectSingleChildElement(TAG_FC, mandatory: true);
+            var targetFeatureCatalogElement = targetModelElement.SelectSingleChildElement(TAG_FC, mandatory: true);
             // The target feature catalogue id stays null if no FC element is returned.
-            var targetFeatureCatalogId = targetFeatureCatalog != null ? FeatureCatalogId.CreateFromXml(targetFeatureCatalog) : null;
+            var targetFeatureCatalogId = targetFeatureCatalogElement != null ? FeatureCatalogId.CreateFromXml(targetFeatureCatalogElement) : null;
 
             FileReplacementCollection fileReplacements = new FileReplacementCollection();
-            var root =rootElement.SelectSingleChildElement(TAG_FILE_REPLACEMENTS, mandatory: true);
+            var fileReplacementsElement = rootElement.SelectSingleChildElement(TAG_FILE_REPLACEMENTS, mandatory: true);
             // If no FileReplacements element is returned, the collection stays empty instead of
             // failing.
-            if(root != null)
+            if(fileReplacementsElement != null)
             {
-                foreach (XmlElement fileReplacementElement in root.SelectChildElements(TAG_FILE_REPLACEMENT))
+                foreach (XmlElement fileReplacementElement in fileReplacementsElement.SelectChildElements(TAG_FILE_REPLACEMENT))
                 {
                     // Duplicate OriginalFileName values, compared case-insensitively, throw here.
                     fileReplacements.Add(FileReplacement.CreateFromXml(fileReplacementElement));
