@@ -61,8 +61,8 @@ namespace Cyvovo.Novapoint.Core
                 }
               case "UseAuthentication":
                 {
-                  if (bool.TryParse(v, out var i))
-                    p.UseAuthentication = i;
+                  if (bool.TryParse(v, out var b))
+                    p.UseAuthentication = b;
                   break;
                 }
               case "Username":
@@ -111,8 +111,7 @@ namespace Cyvovo.Novapoint.Core
       var encVal = ProtectedData.Protect(data, s_AdditionalEntropy, DataProtectionScope.CurrentUser);
       // Encrypted bytes are stored as space-separated decimal numbers, e.g. {12, 200} becomes "12
       // 200", which Decrypt parses back.
-      var encVal64 = String.Join(" ", encVal.Select(b => b.ToString()));
-      return encVal64;
+      return String.Join(" ", encVal.Select(b => b.ToString()));
     }
 
     private static string Decrypt(string text)
@@ -124,8 +123,7 @@ namespace Cyvovo.Novapoint.Core
         var a = text.Split(' ');
         var enc = a.Select(byte.Parse).ToArray();
         var dec = ProtectedData.Unprotect(enc, s_AdditionalEntropy, DataProtectionScope.CurrentUser);
-        var res = Encoding.Unicode.GetString(dec);
-        return res;
+        return Encoding.Unicode.GetString(dec);
       }
       catch (Exception  e)
       {
