@@ -84,8 +84,8 @@ namespace Cyvovo.Novapoint.Core
             m_PathGridView.AutoGenerateColumns = false;
             m_PathGridView.DataSource = m_FilePaths;
 
-            var regularStyle = AddTextBoxColumn(m_PathGridView, NovapointConfigurationResources.SelectPaths_Folder, "Path");
-            regularStyle.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            var pathColumn = AddTextBoxColumn(m_PathGridView, NovapointConfigurationResources.SelectPaths_Folder, "Path");
+            pathColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
             // Selects the row just after the last real path. If that index is past the end, the
             // selection is cleared.
@@ -161,11 +161,11 @@ namespace Cyvovo.Novapoint.Core
         {
             m_PathListView.Items.Clear();
 
-            foreach (PathGridViewItem o in m_FilePaths)
+            foreach (PathGridViewItem item in m_FilePaths)
             {
                 // Blank paths are skipped, so list indices need not match grid rows.
-                if (!string.IsNullOrWhiteSpace(o.Path))
-                    m_PathListView.Items.Add(new ListViewItem(FilePathHelper.TranslatePath(o.Path)));
+                if (!string.IsNullOrWhiteSpace(item.Path))
+                    m_PathListView.Items.Add(new ListViewItem(FilePathHelper.TranslatePath(item.Path)));
             }
 
             // The column fits its content, or fits the header when the list is empty.
