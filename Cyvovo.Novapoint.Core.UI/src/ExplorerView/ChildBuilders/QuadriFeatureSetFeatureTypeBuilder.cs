@@ -42,10 +42,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                         List<int> ids;
                         if (idsByType.TryGetValue(ft.FeatureTypeId, out ids))
                         {
-                            foreach (int corrledId in ids)
+                            foreach (int featureId in ids)
                             {
-                                var tmpFeature = featureSet.GetItemFromID(corrledId);
-                                ftFeatureSet.AddItem(tmpFeature);
+                                ftFeatureSet.AddItem(featureSet.GetItemFromID(featureId));
                             }
                         }
 
