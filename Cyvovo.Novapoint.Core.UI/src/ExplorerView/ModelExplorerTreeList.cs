@@ -35,7 +35,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         /// images.
         /// </summary>
         private const int m_featuretypeindex = 0;
-        private const int m_featuretypeerorindex = 1;
+        private const int m_featuretypeerrorindex = 1;
         private const int m_binderIndex = 2;
         private const int m_taskFolderIndex = 3;
         private const int m_quadriModelIndex = 4;
@@ -303,7 +303,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             if (e.Node is QuadriFeatureTypeItem)
             {
                 QuadriFeatureTypeItem featuretypeitem = e.Node as QuadriFeatureTypeItem;
-                List<QuadriFeatureItem> featuretypeitemlist = new List<QuadriFeatureItem>();
+                List<QuadriFeatureItem> featureItems = new List<QuadriFeatureItem>();
                 QuadriFeatureSet set = FeatureTypesFeatureBuilder.GetFeaturesToPresent(featuretypeitem);
                 // If the feature set is null, Children is not set and the node shows no children.
                 if (set != null)
@@ -311,9 +311,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                     for (int i = 0; i < set.Count; i++)
                     {
                         QuadriFeatureItem featureItem = set.GetItem(i);
-                        featuretypeitemlist.Add(featureItem);
+                        featureItems.Add(featureItem);
                     }
-                    e.Children = featuretypeitemlist;
+                    e.Children = featureItems;
                 }
             }
         }
@@ -385,33 +385,33 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         /// </summary>
         private void ModelExplorerTreeList_GetStateImage(object sender, GetStateImageEventArgs e)
         {
-            object featureset = e.Node.TreeList.GetRow(e.Node.Id);
-            if (featureset is QuadriFeatureTypeItem)
+            object row = e.Node.TreeList.GetRow(e.Node.Id);
+            if (row is QuadriFeatureTypeItem)
             {
                 e.NodeImageIndex = m_featuretypeindex;
             }
-            if (featureset is Binder)
+            if (row is Binder)
             {
                 e.NodeImageIndex = m_binderIndex;
             }
-            if (featureset is QuadriTaskFolder)
+            if (row is QuadriTaskFolder)
             {
                 e.NodeImageIndex = m_taskFolderIndex;
             }
-            if (featureset is QuadriModel)
+            if (row is QuadriModel)
             {
                 e.NodeImageIndex = m_quadriModelIndex;
             }
-            if (featureset is QuadriFeatureItem)
+            if (row is QuadriFeatureItem)
             {
                 e.NodeImageIndex = m_featureInstanceIndex;
             }
             // Task definition icons are added to the image collection lazily, keyed by task type
             // tag, so each tag is added only once.
-            if (featureset is QuadriTaskDefinition)
+            if (row is QuadriTaskDefinition)
             {
-                TaskTypeDefinition taskTypeDef = Cyvovo.Novapoint.Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition((featureset as QuadriTaskDefinition).TaskTypeTag);
-                String imageName = (featureset as QuadriTaskDefinition).TaskTypeTag;
+                TaskTypeDefinition taskTypeDef = Cyvovo.Novapoint.Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition((row as QuadriTaskDefinition).TaskTypeTag);
+                String imageName = (row as QuadriTaskDefinition).TaskTypeTag;
                 if (taskTypeDef.Icon != null && !images.Images.Keys.Contains(imageName))
                 {
                     images.AddImage(taskTypeDef.Icon, imageName);
@@ -428,15 +428,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         /// </summary>
         private void ModelExplorerTreeList_GetSelectImage(object sender, GetSelectImageEventArgs e)
         {
-            object my_object = e.Node.TreeList.GetRow(e.Node.Id);
-            if (my_object is QuadriFeatureItem)
+            object row = e.Node.TreeList.GetRow(e.Node.Id);
+            if (row is QuadriFeatureItem)
             {
-                int imageIndex = GetSecondaryImageKeyForObject((my_object as QuadriFeatureItem).FeatureState);
-                e.NodeImageIndex = imageIndex;
+                e.NodeImageIndex = GetSecondaryImageKeyForObject((row as QuadriFeatureItem).FeatureState);
             }
-            else if (my_object is QuadriTaskDefinition)
+            else if (row is QuadriTaskDefinition)
             {
-                TaskTypeDefinition taskTypeDef = Cyvovo.Novapoint.Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition((my_object as QuadriTaskDefinition).TaskTypeTag);
+                TaskTypeDefinition taskTypeDef = Cyvovo.Novapoint.Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition((row as QuadriTaskDefinition).TaskTypeTag);
             }
             else
             {
@@ -536,7 +535,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         {
             // Expanded nodes switch to the binder icon, except nodes already showing the feature
             // type error icon.
-            if (e.Node.StateImageIndex != m_featuretypeerorindex)
+            if (e.Node.StateImageIndex != m_featuretypeerrorindex)
             {
                 e.Node.StateImageIndex = m_binderIndex;
             }
