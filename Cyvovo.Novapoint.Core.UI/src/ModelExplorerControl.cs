@@ -454,9 +454,9 @@ namespace Cyvovo.Novapoint.Core.UI
                 return;
             }
 
-            string producer = model.Project.FeatureCatalogue.Owner;
-            string owner = model.Project.FeatureCatalogue.Producer;
-            QuadriSubModel subModel = model.Project.CreateSubModel(Guid.NewGuid(), model.Project.GetTypeRegistryId(), owner, producer);
+            string owner = model.Project.FeatureCatalogue.Owner;
+            string producer = model.Project.FeatureCatalogue.Producer;
+            QuadriSubModel subModel = model.Project.CreateSubModel(Guid.NewGuid(), model.Project.GetTypeRegistryId(), producer, owner);
             subModel.Name = "Dummy Submodel";
 
             // This takes the first feature of the complete set, so the model must contain at least
@@ -650,9 +650,9 @@ namespace Cyvovo.Novapoint.Core.UI
 
             Random rnd = new Random();
             List<int> list = new List<int>() { featureID1, featureID2, featureID1, featureID2 };
-            int strtIndex = rnd.Next(0, list.Count - 1);
+            int index = rnd.Next(0, list.Count - 1);
 
-            qfs.CreateNewFeature(list[strtIndex]);
+            qfs.CreateNewFeature(list[index]);
         }
 
         [ActionMethod(" Debug: Retrieve all features")]
@@ -1481,13 +1481,13 @@ namespace Cyvovo.Novapoint.Core.UI
 
         private void ModelExplorerControl_ItemDrag(object sender, ItemDragEventArgs e)
         {
-            GridRow grid = e.Item as GridRow;
-            if (null == grid)
+            GridRow draggedRow = e.Item as GridRow;
+            if (null == draggedRow)
             {
                 return;
             }
 
-            m_DraggedNode = GetRowNode(grid);
+            m_DraggedNode = GetRowNode(draggedRow);
             if (null == m_DraggedNode)
             {
                 return;
@@ -1581,9 +1581,6 @@ namespace Cyvovo.Novapoint.Core.UI
                     // after the pointer has stayed over it for half a second.
                     m_Timer = new Timer();
 
-                    // Needed to the anonymous method inner scope
-                    GridRow gr = targetRow;
-
                     m_Timer.Tick += (object sender2, EventArgs e2) =>
                         {
                             // The null check stops a tick from acting after the timer was killed
@@ -1591,7 +1588,7 @@ namespace Cyvovo.Novapoint.Core.UI
                             // the drop.
                             if (m_Timer != null)
                             {
-                                gr.Expanded = true;
+                                targetRow.Expanded = true;
                                 Refresh();
 
                                 m_Timer.Stop();
