@@ -89,8 +89,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
             {
                 // The key is the model's position in the current binder, or -1 if the model is not
                 // in it.
-                Binder poi = Cyvovo.Novapoint.Novapoint.CurrentBinder;
-                return poi.Models.IndexOf(Model);
+                Binder binder = Cyvovo.Novapoint.Novapoint.CurrentBinder;
+                return binder.Models.IndexOf(Model);
             }
         }
 

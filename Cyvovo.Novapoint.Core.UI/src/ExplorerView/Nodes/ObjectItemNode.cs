@@ -61,11 +61,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
 			{
 				// Only features can be renamed; setting the text of any other node is silently
 				// ignored.
-				var obj = m_ObjectItem as QuadriFeatureItem;
-				if (obj != null)
+				var feature = m_ObjectItem as QuadriFeatureItem;
+				if (feature != null)
 				{
 					var doUndo = false;
-					var model = ((QuadriBase)obj).Model;
+					var model = ((QuadriBase)feature).Model;
 					// The rename is recorded as one undo step only when the model has undo active,
 					// and doUndo makes sure the end call matches a begin that really happened.
 					if (model != null && model.IsUndoActive())
@@ -77,7 +77,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
 					// model is never left recording.
 					try
 					{
-						obj.Name = value;
+						feature.Name = value;
 					}
 					finally
 					{
@@ -339,8 +339,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
 		/// </summary>
 		public override bool CanRename()
 		{
-			var node = Tag as QuadriFeatureItem;
-			return node != null && node.IsAlive && !node.ReadOnly && node.IsFeatureVersionDesigned() && ((QuadriBase)node).Model == Cyvovo.Core.Application.ApplicationBase.DataManager.ActiveModel;
+			var feature = Tag as QuadriFeatureItem;
+			return feature != null && feature.IsAlive && !feature.ReadOnly && feature.IsFeatureVersionDesigned() && ((QuadriBase)feature).Model == Cyvovo.Core.Application.ApplicationBase.DataManager.ActiveModel;
 		}
 		public override void RegisterImages()
 		{

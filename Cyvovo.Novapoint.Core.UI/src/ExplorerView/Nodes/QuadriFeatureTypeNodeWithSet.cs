@@ -151,9 +151,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
         /// </summary>
         internal bool RecalculateInstanceCount()
         {
-            var hitherto = m_InstanceCount;
+            var oldValue = m_InstanceCount;
             m_InstanceCount = GetInstanceCount();
-            bool changed = hitherto != m_InstanceCount;
+            bool changed = oldValue != m_InstanceCount;
             if (changed)
                 NotifyChanged();
             return changed;

@@ -343,14 +343,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
 
 		public override void RegisterImages()
 		{
-			var tab = TaskDefinition;
+			var taskDefinition = TaskDefinition;
 
 			var shouldRegisterIkTaskDefault = true;
 			// The definition is resolved here, so ToolTip and ImageKey see a null
 			// m_TaskTypeDefinition until images have been registered.
-			if (tab.TaskTypeTag != null && Novapoint.TaskPerformerRegistry != null)
+			if (taskDefinition.TaskTypeTag != null && Novapoint.TaskPerformerRegistry != null)
 			{
-				m_TaskTypeDefinition = Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(tab.TaskTypeTag);
+				m_TaskTypeDefinition = Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(taskDefinition.TaskTypeTag);
 				if (m_TaskTypeDefinition != null)
 				{
 					if (m_TaskTypeDefinition.Icon == null)
