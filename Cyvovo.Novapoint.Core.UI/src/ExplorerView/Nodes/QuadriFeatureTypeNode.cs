@@ -78,11 +78,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
             get
             {
                 var ft = FeatureType;
-                // The setting is inverted: when read-only dirty objects are marked, the dirty
-                // check is not limited to state-controlled features.
-                bool dirtyStateControlled = !Cyvovo.Novapoint.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
+                // The setting is inverted: unless read-only dirty objects are marked, a dirty
+                // read-only feature does not count.
+                bool ignoreReadOnly = !Cyvovo.Novapoint.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
                 // Any dirty feature of this type switches the icon to the error variant.
-                var icon = ft.Project.GetFeatureTypesWithDirtyFeatures(dirtyStateControlled).Contains(ft.FeatureTypeId) ? //Show warning Icon
+                var icon = ft.Project.GetFeatureTypesWithDirtyFeatures(ignoreReadOnly).Contains(ft.FeatureTypeId) ? //Show warning Icon
                     IkFeatureTypeError :
                     IkFeatureType;
 

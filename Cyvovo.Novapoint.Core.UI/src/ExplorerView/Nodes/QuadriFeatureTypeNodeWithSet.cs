@@ -97,10 +97,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
             get
             {
                 QuadriFeatureTypeItem quadriFeatureType = FeatureType;
-                // When the setting is false, read-only levels are ignored when looking for dirty
+                // When the setting is false, read-only features are ignored when looking for dirty
                 // features.
-                bool ignoreDatabookLevel = !Cyvovo.Novapoint.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
-                var dirtyFeatureTypesID = quadriFeatureType.Project.GetFeatureTypesWithDirtyFeatures(ignoreDatabookLevel);
+                bool ignoreReadOnly = !Cyvovo.Novapoint.Properties.Settings.Default.MarkDirtyObjectsIfReadOnly;
+                var dirtyFeatureTypesID = quadriFeatureType.Project.GetFeatureTypesWithDirtyFeatures(ignoreReadOnly);
                 String ik = dirtyFeatureTypesID.Contains(quadriFeatureType.FeatureTypeId) ? IkFeatureTypeError : IkFeatureType;
                 // Appends the inactive suffix when the feature type belongs to a model other than
                 // the active one. For example, "FeatureType" becomes "FeatureType" plus
