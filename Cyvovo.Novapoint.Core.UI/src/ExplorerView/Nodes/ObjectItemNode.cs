@@ -35,7 +35,6 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
         public const string IkFeatureOverlayHistoricChildren = "Overlay_State_HistoricChildren";
 
         private static readonly log4net.ILog m_Log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-        private static readonly log4net.ILog m_log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// Every image in keyImageMap is registered here, which is why RegisterImages does nothing
         /// for this node type.

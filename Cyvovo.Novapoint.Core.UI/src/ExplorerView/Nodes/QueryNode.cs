@@ -22,7 +22,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
         /// </summary>
         private static readonly ILog m_Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        private int m_CurrentInstanceCount = -1;
+        private int m_CurrentInstanceCount = UnknownInstanceCount;
 
         public QueryNode(IQuery query, ModelExplorerControl parent)
             : base(query, parent)

@@ -387,7 +387,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Nodes
 				{
 					// The virtual root always shows the summary icon, and an unresolved definition
 					// falls back to the default task key.
-					var ret = !IsVirtualRootFolder ? (m_TaskTypeDefinition?.Tag ?? IK_TASK_DEFAULT) : "SummaryTask";
+					var ret = !IsVirtualRootFolder ? (m_TaskTypeDefinition?.Tag ?? IK_TASK_DEFAULT) : TaskFolderNode.IK_SUMMARY_TASK;
 					if (!IsPartOfActiveModel)
 					{
 						ret += InactiveImageKeyEnding;
