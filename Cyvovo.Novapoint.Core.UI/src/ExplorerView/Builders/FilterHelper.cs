@@ -16,16 +16,16 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Builders
       /// Matches when the folder text contains the search string, ignoring case, or when any sub
       /// task type matches through recursion. A null search string throws here.
       /// </summary>
-      public static bool MatchesSearchString(ITaskFolder tdNode, string StringToSearchFor)
+      public static bool MatchesSearchString(ITaskFolder taskFolder, string StringToSearchFor)
       {
          //Is the ModelName or the taskfolder equal match string, if so return true
-         if (tdNode.ToString().ToLower().Contains(StringToSearchFor.ToLower()))
+         if (taskFolder.ToString().ToLower().Contains(StringToSearchFor.ToLower()))
             return true;
 
          bool anyMatch = false;
          // ForEachSubTaskType offers no early exit, so every sub type is visited even after a
          // match.
-         tdNode.ForEachSubTaskType(ttype =>
+         taskFolder.ForEachSubTaskType(ttype =>
          {
             if (MatchesSearchString(ttype, StringToSearchFor))
                anyMatch = true;
@@ -79,13 +79,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Builders
                   {
                      // A feature type matches only if the results contain features of that type
                      // and its name contains the search string.
-                     Dictionary<int, List<int>> featuredIdsByTypeList = (results as QuadriFeatureSet).GetFeatureIdsByTypeList();
+                     Dictionary<int, List<int>> featureIdsByTypeList = (results as QuadriFeatureSet).GetFeatureIdsByTypeList();
                      QuadriModel model = (QuadriModel)ApplicationBase.DataManager.FindModel(((QuadriFeatureSet)results).Model.ModelId);
                      if (model != null)
                      {
                         foreach (QuadriFeatureTypeItem featureTypeItem in model.Project.FeatureTypes.Values)
                         {
-                           if (featuredIdsByTypeList.ContainsKey(featureTypeItem.FeatureTypeId))
+                           if (featureIdsByTypeList.ContainsKey(featureTypeItem.FeatureTypeId))
                            {
                               if (featureTypeItem.ToString().IndexOf(StringToSearchFor, StringComparison.OrdinalIgnoreCase) != -1)
                                  return true;
@@ -110,12 +110,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Builders
       /// <summary>
       /// Tries the task type's own text first, then the full task definition rules.
       /// </summary>
-      private static bool MatchesSearchString(ITaskType ex, string StringToSearchFor)
+      private static bool MatchesSearchString(ITaskType taskType, string StringToSearchFor)
       {
-         if (ex.ToString().ToLower().Contains(StringToSearchFor.ToLower()))
+         if (taskType.ToString().ToLower().Contains(StringToSearchFor.ToLower()))
             return true;
 
-         if ((ex is QuadriTaskDefinition) && (MatchesSearchString(ex as QuadriTaskDefinition, StringToSearchFor)))
+         if ((taskType is QuadriTaskDefinition) && (MatchesSearchString(taskType as QuadriTaskDefinition, StringToSearchFor)))
             return true;
 
          return false;

@@ -77,9 +77,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Builders
       /// <summary>
       /// An empty string is contained in any text, so an empty search accepts every execution.
       /// </summary>
-      bool MatchesSearchString(QuadriTaskExecution tdNode)
+      bool MatchesSearchString(QuadriTaskExecution execution)
       {
-         return tdNode.ToString().ToLower().Contains(m_searchString.ToLower()); 
+         return execution.ToString().ToLower().Contains(m_searchString.ToLower()); 
       }
 
       #endregion Methods
