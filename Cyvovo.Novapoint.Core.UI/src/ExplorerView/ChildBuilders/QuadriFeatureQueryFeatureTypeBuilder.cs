@@ -27,10 +27,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
             List<NodeBase> Return = new List<NodeBase>();
 
-            var feature = (QuadriFeatureQuery)parent;
+            var query = (QuadriFeatureQuery)parent;
             // If the model cannot be found the query gets no children and an empty list is
             // returned.
-            var model = (QuadriModel)Cyvovo.Core.Application.ApplicationBase.DataManager.FindModel(feature.ModelId);
+            var model = (QuadriModel)Cyvovo.Core.Application.ApplicationBase.DataManager.FindModel(query.ModelId);
             if (model != null)
             {
                 foreach (var ft in model.Project.FeatureTypes.Values)
@@ -120,12 +120,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             // no node yet gets a new child under the first query registered for its model.
             foreach (var ft in GetFeatureTypesOfFeatures(e.ObjectCollection).Keys)
             {
-                var testlist = Factory.FindNodes(ft);
-                if (testlist != null)
+                var nodesOfType = Factory.FindNodes(ft);
+                if (nodesOfType != null)
                 {
-                    foreach (var queryNode in testlist)
+                    foreach (var node in nodesOfType)
                     {
-                        (queryNode as Novapoint.Core.UI.ExplorerView.Nodes.QuadriFeatureTypeNode).InvalidateInstanceCount();
+                        (node as Novapoint.Core.UI.ExplorerView.Nodes.QuadriFeatureTypeNode).InvalidateInstanceCount();
                     }
                 }
                 else
@@ -176,15 +176,15 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                 var item = feature as QuadriFeatureItem;
                 if (item != null)
                 {
-                    int ft = 0;
+                    int count = 0;
 
-                    var iFt = item.FeatureType;
-                    // TryGetValue leaves ft at 0 for a type not seen yet, so the first feature
+                    var featureType = item.FeatureType;
+                    // TryGetValue leaves count at 0 for a type not seen yet, so the first feature
                     // stores 1.
-                    featureTypes.TryGetValue(iFt, out ft);
-                    ft++;
+                    featureTypes.TryGetValue(featureType, out count);
+                    count++;
 
-                    featureTypes[iFt] = ft;
+                    featureTypes[featureType] = count;
                 }
             }
 
