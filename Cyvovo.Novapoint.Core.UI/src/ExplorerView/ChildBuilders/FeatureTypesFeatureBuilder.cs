@@ -170,14 +170,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                         {
                             NodeBase child = nodes[i];
 
-                            NodeBase node = child.Parent;
-                            if (node == null)
+                            NodeBase parentNode = child.Parent;
+                            if (parentNode == null)
                             {
                                 // Skips a node that is already detached; the remaining matches
                                 // are still removed.
                                 continue;
                             }
-                            node.Children.Remove(child);
+                            parentNode.Children.Remove(child);
                         }
                     }
                 }

@@ -128,14 +128,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                         {
                             NodeBase child = nodes[i];
 
-                            NodeBase node = child.Parent;
-                            if (node == null)
+                            NodeBase parentNode = child.Parent;
+                            if (parentNode == null)
                             {
                                 // A node with no parent is not in the tree; it is skipped and any
                                 // later matches in the list are still removed.
                                 continue;
                             }
-                            node.Children.Remove(child);
+                            parentNode.Children.Remove(child);
                         }
                     }
                 }

@@ -26,8 +26,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             // Both queries are built with SelectAll so the nodes stand for every feature and every
             // net element of this model.
             QuadriFeatureQuery quadriFeatureQuery = new QuadriFeatureQuery(quadriModel.ModelId) { SelectAll = true };
-            QuadriNetElementQuery quadriGeoQuery = new QuadriNetElementQuery(quadriModel.ModelId) { SelectAll = true };
-            foreach(IQuery quadriQuery in new IQuery[]{quadriFeatureQuery, quadriGeoQuery})
+            QuadriNetElementQuery quadriNetElementQuery = new QuadriNetElementQuery(quadriModel.ModelId) { SelectAll = true };
+            foreach(IQuery quadriQuery in new IQuery[]{quadriFeatureQuery, quadriNetElementQuery})
             {
                 // The factory may return null when no builder handles the query type, so such a
                 // query is left out of the tree.
@@ -173,9 +173,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             QuadriModel qm = sender as QuadriModel;
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            List<NodeBase> children = Factory.FindNodes(qm);
-            if (children == null) { return; }
-            var queryNodes = from parentNode in children from node in parentNode.Children.FindAllNodesOfType(typeof (QueryNode)) select new { parentNode, node };
+            List<NodeBase> modelNodes = Factory.FindNodes(qm);
+            if (modelNodes == null) { return; }
+            var queryNodes = from parentNode in modelNodes from node in parentNode.Children.FindAllNodesOfType(typeof (QueryNode)) select new { parentNode, node };
             // Only feature and net element queries are cleared; other query nodes under the model
             // stay as they are.
             var nodesToRemove = from queryNode in queryNodes where queryNode.node.Tag is QuadriFeatureQuery || queryNode.node.Tag is QuadriNetElementQuery select queryNode.node;

@@ -80,10 +80,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                         m_ModelTaskState[model] = new TreeStateForNodeBase();
 
                     TreeStateForNodeBase modelStates = m_ModelTaskState[model];
-                    List<NodeBase> model_node = Factory.FindNodes(model.TaskRoot);
+                    List<NodeBase> taskRootNodes = Factory.FindNodes(model.TaskRoot);
                     // Assumes the task root is shown at least once; only the first node found is
                     // saved.
-                    modelStates.SaveState(model_node[0]);
+                    modelStates.SaveState(taskRootNodes[0]);
 
                     m_Log.Debug($"/QuadriModel_TaskModelReloading [model:{model}, treeStates Saved:{modelStates.CurrentTreeState.Count}]");
                 }
@@ -113,8 +113,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                     if (modelStates.CurrentTreeState.Count > 0)
                     {
                         stateCount = modelStates.CurrentTreeState.Count;
-                        List<NodeBase> model_node = Factory.FindNodes(model.TaskRoot);
-                        modelStates.LoadState(model_node[0]);
+                        List<NodeBase> taskRootNodes = Factory.FindNodes(model.TaskRoot);
+                        modelStates.LoadState(taskRootNodes[0]);
                         // Cleared after use so a later reload without a saved state does not
                         // restore the old state again.
                         modelStates.Clear();

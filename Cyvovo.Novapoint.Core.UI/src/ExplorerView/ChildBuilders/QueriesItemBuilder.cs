@@ -109,14 +109,14 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             var objects = e.ObjectCollection;
             // Keeps the objects already handled in this event, so that a link reached through
             // several of its parts is built only once.
-            ObjectCollection AddObjects = new ObjectCollection();
+            ObjectCollection addedObjects = new ObjectCollection();
             foreach (IObjectItem ob in objects)
             {
                 if (ob is QuadriRefLinkPart)
                 {
                     var item = (ob as QuadriRefLinkPart).RefLink;
 
-                    if (!CheckDuplicateNode(AddObjects, item))
+                    if (!CheckDuplicateNode(addedObjects, item))
                     {
                         var query = this.FindQueryForItem(item);
                         if (query != null)
@@ -127,7 +127,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                             // The part is stored here, not the link, so a later part of the same
                             // link is recognised as a duplicate only if the part itself equals the
                             // link.
-                            AddObjects.Add(ob);
+                            addedObjects.Add(ob);
 
                         }
                     }
@@ -135,13 +135,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
 
                 }
-                else if (!CheckDuplicateNode(AddObjects, ob))
+                else if (!CheckDuplicateNode(addedObjects, ob))
                 {
                     var query = this.FindQueryForItem(ob);
                     if (query != null)
                     {
                         Factory.BuildAndAddChild(query, ob);
-                        AddObjects.Add(ob);
+                        addedObjects.Add(ob);
                     }
                 }
             }
@@ -155,11 +155,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
         private bool CheckDuplicateNode(ObjectCollection objects, IObjectItem item)
         {
             bool Return = false;
-            foreach (var obTmp in objects)
+            foreach (var handledObject in objects)
             {
                 if (item is QuadriRefLinkPart)
                 {
-                    if (!(item as QuadriRefLinkPart).RefLink.Equals(obTmp))
+                    if (!(item as QuadriRefLinkPart).RefLink.Equals(handledObject))
                         continue;
                     else
                     {
@@ -170,7 +170,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
                 }
                 else
                 {
-                    if (item.Equals(obTmp))
+                    if (item.Equals(handledObject))
                     {
                         Return = true;
                         break;

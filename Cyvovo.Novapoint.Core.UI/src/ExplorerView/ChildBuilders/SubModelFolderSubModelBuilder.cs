@@ -17,11 +17,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
             List<NodeBase> children = new List<NodeBase>();
             // Any parent that is not a list of submodels gives an empty result rather than an
             // error.
-            List<QuadriSubModel> childNodes = parent as List<QuadriSubModel>;
-            if (childNodes == null) { return children; }
-            foreach (QuadriSubModel subModelParent in childNodes)
+            List<QuadriSubModel> subModels = parent as List<QuadriSubModel>;
+            if (subModels == null) { return children; }
+            foreach (QuadriSubModel subModel in subModels)
             {
-                NodeBase node = factory.Build(subModelParent);
+                NodeBase node = factory.Build(subModel);
                 if (node != null) { children.Add(node); }
             }
             return children;
@@ -46,9 +46,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
             // Only the builder of the last submodel is kept, so the result depends on the last
             // item alone.
-            foreach(QuadriSubModel subModelParent in subModels)
+            foreach(QuadriSubModel subModel in subModels)
             {
-                builder = factory.FindBuilder(subModelParent);
+                builder = factory.FindBuilder(subModel);
             }
 
             // With no builder for the submodels no child node could be built, so no expand marker

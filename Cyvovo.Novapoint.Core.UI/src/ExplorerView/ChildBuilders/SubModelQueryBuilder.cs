@@ -249,9 +249,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
           }
         }
 
-        foreach (QuadriSubModel path in affectedParents)
+        foreach (QuadriSubModel affectedParent in affectedParents)
         {
-          UpdateQueriesOnModel(path);
+          UpdateQueriesOnModel(affectedParent);
         }
       }
     }
@@ -274,9 +274,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
           }
         }
 
-        foreach (QuadriSubModel path in affectedParents)
+        foreach (QuadriSubModel affectedParent in affectedParents)
         {
-          UpdateQueriesOnModel(path);
+          UpdateQueriesOnModel(affectedParent);
         }
       }
     }

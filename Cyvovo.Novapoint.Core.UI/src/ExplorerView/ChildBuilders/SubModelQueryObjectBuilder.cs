@@ -128,9 +128,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
       // ToArray takes a snapshot because removing children inside the loop changes
       // Factory.AllNodes.
-      foreach (NodeBase modelNode in Factory.AllNodes.ToArray())
+      foreach (NodeBase n in Factory.AllNodes.ToArray())
       {
-        QuadriFeatureTypeNode node = modelNode as QuadriFeatureTypeNode;
+        QuadriFeatureTypeNode node = n as QuadriFeatureTypeNode;
         if (node != null)
         {
           if (node.Parent is QueryNode)

@@ -38,10 +38,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
          foreach (QuadriTaskDefinition subTask in taskFolder.SubTaskTypes.OfType<QuadriTaskDefinition>())
          {
-            NodeBase build = factory.Build(subTask);
-            if (build != null)
+            NodeBase node = factory.Build(subTask);
+            if (node != null)
             {
-               buildNodes.Add(build);
+               buildNodes.Add(node);
             }
          }
 

@@ -38,10 +38,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ChildBuilders
 
          foreach (QuadriTaskFolder subTask in taskFolder.SubTaskTypes.OfType<QuadriTaskFolder>())
          {
-            NodeBase build = factory.Build(subTask);
-            if (build != null)
+            NodeBase node = factory.Build(subTask);
+            if (node != null)
             {
-               buildNodes.Add(build);
+               buildNodes.Add(node);
             }
          }
 
