@@ -1,33 +1,5 @@
 // Namespaces of the program's UI that the explorer imports and uses nothing from.
 
-namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Tools
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ContextMenu
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Cyvovo.Novapoint.Core.UI.ExplorerView.ObjectInformationList
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Cyvovo.Novapoint.Core.UI.ExplorerView.RequirementEditor
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Ribbon
 {
     internal static class NamespaceMarker

@@ -7,15 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using NNU=Novapoint.Core.UI;
-using V_NP=Cyvovo.Novapoint;
-using VNU=Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes;
-using VNUEV=Cyvovo.Novapoint.Core.UI.ExplorerView;
-using VNUERE=Cyvovo.Novapoint.Core.UI.ExplorerView.RequirementEditor;
-using VNUEVO=Cyvovo.Novapoint.Core.UI.ExplorerView.ObjectInformationList;
-using VNUEV_TOOLS=Cyvovo.Novapoint.Core.UI.ExplorerView.Tools;
-using VNUEV_CM=Cyvovo.Novapoint.Core.UI.ExplorerView.ContextMenu;
-
 namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
 {
     public class QuadriTaskDefinitionNode : QuadriTaskTypeNode
@@ -35,7 +26,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         public QuadriTaskDefinitionNode(object tag, TreeListBase owner)
             : base(tag, owner)
         {
-            TaskTypeDefinition = V_NP.Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(TaskDefinition.TaskTypeTag);
+            TaskTypeDefinition = Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(TaskDefinition.TaskTypeTag);
             string name = TaskDefinition.TaskTypeTag;
             // Images is static and keyed by task type tag, so only the first node of a given tag
             // adds the image. When a task type has both an SVG image and an icon, the SVG is
@@ -112,7 +103,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             TaskDefinition.ExecutionRemoved += task_ExecutionRemoved;
 
             QuadriTaskDefinition qtd = TaskDefinition;
-            m_TaskTypeDefinition = V_NP.Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(qtd.TaskTypeTag);
+            m_TaskTypeDefinition = Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(qtd.TaskTypeTag);
         }
 
         protected override void Dispose(bool disposing)
@@ -356,7 +347,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             var data = (Cyvovo.Novapoint.Core.QuadriFeatureSet)C.Application.ApplicationBase.DataManager.RunQueryInMemory(selection);
             if (data != null && data.Count > 0)
             {
-                VNU.QuadriSelectionFeaturesNode selectionNode = new VNU.QuadriSelectionFeaturesNode(selection, Owner, TaskDefinition, text);
+                QuadriSelectionFeaturesNode selectionNode = new QuadriSelectionFeaturesNode(selection, Owner, TaskDefinition, text);
                 m_Children.Add(selectionNode);
             }
         }
@@ -504,7 +495,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             if (taskDef.LastExecution != null)
             {
                 sb.AppendLine(string.Format(Resources.TaskDefinitionNodeToolTipLastExecution, taskDef.LastExecution.Time.ToString(CultureInfo.CurrentCulture)));
-                if (V_NP.Novapoint.ShowDeveloperInfo)
+                if (Novapoint.ShowDeveloperInfo)
                 {
                     sb.AppendLine();
                     sb.AppendLine("Debug: Number of task executions: " + taskDef.Executions.Count.ToString());
@@ -566,7 +557,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.ShowSuccessors");
             RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.MakeDependencyGraph");
             RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.MakeResultFeaturesAssociationsGraph");
-            if (V_NP.Novapoint.ShowDeveloperInfo) RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.ShowPredecessorsThatRequiresUpdgrade");
+            if (Novapoint.ShowDeveloperInfo) RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.ShowPredecessorsThatRequiresUpdgrade");
             RegisterActionId(qtType, @"-");
             RegisterActionId(qtType, @"Cyvovo.Novapoint.ProcessTemplateHelper.Insert");
             RegisterActionId(qtType, @"Cyvovo.Novapoint.ProcessTemplateHelper.Save");
@@ -585,7 +576,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.UpgradeCorridorTask", false, true);
             RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.UpgradeNonAlignmentTask", false, true);
 
-            if (V_NP.Novapoint.ShowDeveloperInfo)
+            if (Novapoint.ShowDeveloperInfo)
             {
                 RegisterActionId(qtType, "-");
                 RegisterActionId(qtType, @"Cyvovo.Novapoint.TaskActions.OpenContainingFolder");
