@@ -53,8 +53,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             // This runs once per type, before the first instance is made. It registers the shared
             // images and this type's context-menu actions.
             RegisterTaskDefinitionImages();
-            Type selectionType= typeof(QuadriTaskDefinitionNode);
-            RegisterActions(selectionType);
+            RegisterActions(typeof(QuadriTaskDefinitionNode));
         }
 
         /// <summary>
@@ -102,8 +101,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             TaskDefinition.ExecutionAdded += task_ExecutionAdded;
             TaskDefinition.ExecutionRemoved += task_ExecutionRemoved;
 
-            QuadriTaskDefinition qtd = TaskDefinition;
-            m_TaskTypeDefinition = Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(qtd.TaskTypeTag);
+            m_TaskTypeDefinition = Novapoint.TaskPerformerRegistry.FindTaskTypeDefinition(TaskDefinition.TaskTypeTag);
         }
 
         protected override void Dispose(bool disposing)
