@@ -354,8 +354,8 @@ namespace Cyvovo.Novapoint.Core.UI
 
             binder.Saved += OnBinderSaved;
 
-            ((ModelSet)binder).ActiveModelChanged += m_VirtualTreeList.Binder_ActiveModelChanged;
-            ((ModelSet)binder).ActiveModelChanged += ActiveModel_Changed;
+            binder.ActiveModelChanged += m_VirtualTreeList.Binder_ActiveModelChanged;
+            binder.ActiveModelChanged += ActiveModel_Changed;
         }
 
         private void UnregisterBinderCallbacks(Core.Binder binder)
@@ -366,8 +366,8 @@ namespace Cyvovo.Novapoint.Core.UI
 
             binder.Saved -= OnBinderSaved;
 
-            ((ModelSet)binder).ActiveModelChanged -= m_VirtualTreeList.Binder_ActiveModelChanged;
-            ((ModelSet)binder).ActiveModelChanged -= ActiveModel_Changed;
+            binder.ActiveModelChanged -= m_VirtualTreeList.Binder_ActiveModelChanged;
+            binder.ActiveModelChanged -= ActiveModel_Changed;
         }
    
         /// <summary>
@@ -376,9 +376,9 @@ namespace Cyvovo.Novapoint.Core.UI
         /// </summary>
         private void UnregisterModelCallbacks()
         {
-            if(((ModelSet)m_CurrentlyExploredBinder)?.Models == null)
+            if(m_CurrentlyExploredBinder?.Models == null)
                 return;
-            foreach (IModel model in ((ModelSet)m_CurrentlyExploredBinder).Models)
+            foreach (IModel model in m_CurrentlyExploredBinder.Models)
             {
                 QuadriModel quadriModel = model as QuadriModel;
                 if (quadriModel != null)
