@@ -232,8 +232,7 @@ namespace Cyvovo.Novapoint.Core.UI
 
         private void TearDownModelConnection()
         {
-            Novapoint novapoint = Novapoint.Instance;
-            if (novapoint == null)
+            if (Novapoint.Instance == null)
                 throw new InvalidOperationException("No Novapoint application present");
 
             
@@ -534,12 +533,12 @@ namespace Cyvovo.Novapoint.Core.UI
             if (searchControl == null)
                 return;
             int fullNodeCount = m_VirtualTreeList.AllNodesCount;
-            bool limitedNumerOfNodes = fullNodeCount < 10000 ||
-                                       (fullNodeCount < 50000 && searchControl.Text.Length != 1);
+            bool limitedNumberOfNodes = fullNodeCount < 10000 ||
+                                        (fullNodeCount < 50000 && searchControl.Text.Length != 1);
             bool acceptsAllChanges = !m_VirtualTreeList.ViewSettings.FilterOnlyOnTasks ||
                                      searchControl.Text.Length == 1;
             bool hasText = searchControl.Text.Length > 0;
-            bool resultAllowsAutoApply = !(!limitedNumerOfNodes && acceptsAllChanges && hasText);
+            bool resultAllowsAutoApply = !(!limitedNumberOfNodes && acceptsAllChanges && hasText);
             searchControl.Properties.AllowAutoApply = resultAllowsAutoApply || searchControl.Text.Length > 2;
         }
 
