@@ -478,7 +478,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         private void BuildMenuForAllowedActions(DXMenuItemCollection menuItems, List<ActionBase> allowedActions, ActionBase defaultAction)
         {
             // This starts as true, so the first visible item always begins a group.
-            var isSeprator = true;
+            var isSeparator = true;
 
             if (allowedActions is null)
                 return;
@@ -487,7 +487,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             {
                 if (action is SeparatorAction)
                 {
-                    isSeprator = true;
+                    isSeparator = true;
                     // A separator is never added as an item. It only marks the next visible action
                     // to start a new group, so leading, trailing and repeated separators produce
                     // no empty groups.
@@ -511,10 +511,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                 else
                     newMenuItem.Image = action.Icons.GetExactIcon(IconSize.Menu);
 
-                if (isSeprator)
+                if (isSeparator)
                 {
                     newMenuItem.BeginGroup = true;
-                    isSeprator = false;
+                    isSeparator = false;
                 }
 
                 if (!(action is GroupAction groupAction))
@@ -584,11 +584,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             {
                 // This is a hard cast. A non-business row in the selection throws and the menu is
                 // not built.
-                ExplorerViewNodeBase surface = (ExplorerViewNodeBase)GetRow(tln.Id);
-                selectedItems.Add(surface);
+                ExplorerViewNodeBase node = (ExplorerViewNodeBase)GetRow(tln.Id);
+                selectedItems.Add(node);
 
-                List<ActionBase> actionsFromExpLoader = surface.FindActions(true);
-                foreach (ActionBase act in actionsFromExpLoader)
+                List<ActionBase> nodeActions = node.FindActions(true);
+                foreach (ActionBase act in nodeActions)
                 {
                     if (!actions.Contains(act))
                     {
@@ -647,7 +647,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                     return;
                 }
                 TreeListNode tln = Selection[0];
-                ExplorerViewNodeBase surface = (ExplorerViewNodeBase)tln.TreeList.GetRow(tln.Id);
+                ExplorerViewNodeBase node = (ExplorerViewNodeBase)tln.TreeList.GetRow(tln.Id);
 
                 if (!(sender is DXMenuItem menu))
                     return;
@@ -659,7 +659,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                 if (action is GroupAction)
                     return; // Do not try to execute GroupActions
 
-                var target = surface.Tag;
+                var target = node.Tag;
                 if (target!=null)
                 {
                     if (action.IsAllowedToRun(target))
@@ -669,7 +669,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                     else
                     {
                         // Log if the action cannot been performed with the provided object
-                        UserLogCannotPerformOperation(action, surface.DisplayText);
+                        UserLogCannotPerformOperation(action, node.DisplayText);
                     }
                 }
                 else
@@ -681,7 +681,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                     else
                     {
                         // Log if the action cannot been performed with the provided object
-                        UserLogCannotPerformOperation(action, surface.DisplayText);
+                        UserLogCannotPerformOperation(action, node.DisplayText);
                     }
                 }
             }
@@ -720,8 +720,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
 
             foreach (TreeListNode tln in Selection)
             {
-                ExplorerViewNodeBase surface = (ExplorerViewNodeBase)tln.TreeList.GetRow(tln.Id);
-                targets.Add(surface.Tag);
+                ExplorerViewNodeBase node = (ExplorerViewNodeBase)tln.TreeList.GetRow(tln.Id);
+                targets.Add(node.Tag);
             }
 
             return targets;
@@ -765,8 +765,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             {
                 // This is a hard cast. A row that is not an ExplorerViewNodeBase throws here, and
                 // a null row throws on ShouldExpand, whereas CollapseNodes checks for null.
-                ExplorerViewNodeBase treeListNode = (ExplorerViewNodeBase)GetRow(item.Id);
-                if (treeListNode.ShouldExpand(filter))
+                ExplorerViewNodeBase businessNode = (ExplorerViewNodeBase)GetRow(item.Id);
+                if (businessNode.ShouldExpand(filter))
                 {
                     item.Expanded = item.Visible = true;
                     ExpandMatchingNodes(item, filter);
@@ -799,8 +799,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
 
             foreach (TreeListNode item in node.Nodes)
             {
-                ExplorerViewNodeBase treeListNode = (ExplorerViewNodeBase)GetRow(item.Id);
-                if (treeListNode != null && treeListNode.ShouldCollapse(filter))
+                ExplorerViewNodeBase businessNode = (ExplorerViewNodeBase)GetRow(item.Id);
+                if (businessNode != null && businessNode.ShouldCollapse(filter))
                 {
                     item.Expanded = item.Visible = false;
                 }
@@ -1223,9 +1223,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             var nonProxyFeatures = global::Cyvovo.Novapoint.Novapoint.ShowDeveloperInfo ? fts : fts.GetNonProxyFeatures();
 
             // If Instantiation should be shown then truncate the hierarchy to the top level
-            QuadriFeatureSet truncatedSet = GetFeaturesAtTopLevel(nonProxyFeatures);
-
-            return truncatedSet;
+            return GetFeaturesAtTopLevel(nonProxyFeatures);
         }
 
         /// <summary>
