@@ -40,7 +40,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         protected TreeListHitInfo MouseUpHitInfo { get; set; }
         protected ExplorerViewNodeBase SelectedNode { get; set; }
         protected Dictionary<int, List<TreeListNode>> NodeDictionary;
-        protected TreeListNode PpFocusedNode { get; set; }
+        protected TreeListNode LastFocusedNode { get; set; }
 
         public bool IsUpdatingSelection { get; set; }
         public ViewSettings ViewSettings { get; set; }
@@ -1131,7 +1131,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         #endregion
         protected void TreeListBase_FocusedNodeChanged(object sender, FocusedNodeChangedEventArgs e)
         {
-            PpFocusedNode = e.Node;
+            LastFocusedNode = e.Node;
             // Focus changes that did not come from a mouse press, such as keyboard moves, arm
             // edit-on-next-click.
             EditOnNextClick = !MouseButtonIsPressed;

@@ -706,7 +706,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             // The editor is kept open only for a deliberate rename on the tree column of the row
             // that was already focused, and only when the node can be renamed. Any other trigger
             // closes it straight away.
-            if (FocusedNode == PpFocusedNode && FocusedColumn.FieldName == TreeColumnName
+            if (FocusedNode == LastFocusedNode && FocusedColumn.FieldName == TreeColumnName
                 && (MouseUpHitInfo == null || MouseUpHitInfo.HitInfoType == HitInfoType.ColumnEdge) && businessNode != null && businessNode.CanRename())
             {
                 //this method checks that the item can be renamed and that nothing unexpected occurred before starting the editor
@@ -805,10 +805,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                         {
                             ExplorerViewNodeBase expl = GetBusinessNode(ns[0].Id);
                             FocusedNode = ns[0];
-                            // Focusing the new node and marking it as the pre-focused node makes
+                            // Focusing the new node and marking it as the last focused node makes
                             // ShownEditor accept this as a rename, so the editor stays open for
                             // the new name.
-                            PpFocusedNode = FocusedNode;
+                            LastFocusedNode = FocusedNode;
                             SelectedNode = expl;
                             OptionsBehavior.Editable = true;
                             ShowEditor();
