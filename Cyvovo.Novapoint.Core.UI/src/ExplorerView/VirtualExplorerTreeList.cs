@@ -529,8 +529,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             {
                 if (column.Visible) usedColumns.Add(column.FieldName);
             }
-            string[] uc = usedColumns.ToArray();
-            return uc;
+            return usedColumns.ToArray();
         }
 
         public void SetUsedColumns(string[] treeListColumns)
@@ -675,10 +674,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
         /// <param name="changed"></param>
         private void BusinessNodeChanged(ExplorerViewNodeBase changed, bool refreshParentsAlso = false)
         {
-            List<TreeListNode> changedNode = FindNodeForBusinessNode(changed);
-            if (changedNode != null)
+            List<TreeListNode> changedNodes = FindNodeForBusinessNode(changed);
+            if (changedNodes != null)
             {
-                foreach (TreeListNode node in changedNode)
+                foreach (TreeListNode node in changedNodes)
                 {
                     if (refreshParentsAlso)
                         RefreshThisAndParents(node);
@@ -693,8 +692,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
 
         private void VirtualExplorerTreeList_ShownEditor(object sender, EventArgs e)
         {
-            TreeList edit = (TreeList)sender;
-            BaseEdit textEditor = edit.ActiveEditor;
+            TreeList treeList = (TreeList)sender;
+            BaseEdit textEditor = treeList.ActiveEditor;
             // The key handler is attached each time an editor is shown. This relies on the control
             // returning a fresh editor instance each time.
             if (textEditor.GetType() == typeof(TextEdit))
@@ -777,8 +776,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                 ExplorerViewNodeBase explorerViewNodeBase = base.SelectedNode;
                 if (explorerViewNodeBase != null)
                 {
-                    string mutableString = Resources.TaskFolderDefaultName;
-                    string newName = mutableString;
+                    string defaultName = Resources.TaskFolderDefaultName;
+                    string newName = defaultName;
                     int counter = 1;
                     BindingList<ExplorerViewNodeBase> childList = explorerViewNodeBase.GetChildren();
                     // The name counts up once for each child whose name contains the current
@@ -788,7 +787,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                         if (item.DisplayText.Contains(newName))
                         {
                             counter++;
-                            newName = string.Format("{0} {1}", mutableString, counter);
+                            newName = string.Format("{0} {1}", defaultName, counter);
                         }
                     }
                     ITaskFolder tf = explorerViewNodeBase.Tag as ITaskFolder;
@@ -1069,9 +1068,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
 
         private void DataManager_BatchUpdatesPerformed(object sender, ModelListEventArgs e)
         {
-            foreach (IModel i in e.ObjectModelList)
+            foreach (IModel model in e.ObjectModelList)
             {
-                List<TreeListNode> nodes = FindNodesForModel(i);
+                List<TreeListNode> nodes = FindNodesForModel(model);
                 if (nodes != null)
                 {
                     foreach (TreeListNode node in nodes)
@@ -1236,10 +1235,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                                     fn.InvalidateInstanceCountAllChildren();
                                     foreach (ExplorerViewNodeBase node in fn.GetChildren())
                                     {
-                                        List<TreeListNode> treeNode = FindNodeForBusinessNode(node);
-                                        if (treeNode != null)
+                                        List<TreeListNode> treeNodes = FindNodeForBusinessNode(node);
+                                        if (treeNodes != null)
                                         {
-                                            foreach (TreeListNode entryTreeNode in treeNode)
+                                            foreach (TreeListNode entryTreeNode in treeNodes)
                                             {
                                                 if (!nodesToRefresh.Contains(entryTreeNode))
                                                     nodesToRefresh.Add(entryTreeNode);
@@ -1416,8 +1415,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             QuadriFeatureTypeNode fn = node.GetChild(item.FeatureType);
             if (fn != null)
             {
-                List<DevExpress.XtraTreeList.Nodes.TreeListNode> fnNode = FindNodeForBusinessNode(fn);
-                foreach (var entry in fnNode)
+                List<DevExpress.XtraTreeList.Nodes.TreeListNode> fnNodes = FindNodeForBusinessNode(fn);
+                foreach (var entry in fnNodes)
                 {
                     // The feature-type node can also appear elsewhere in the tree. Only the
                     // occurrence directly under this model's features node is updated.
@@ -1789,9 +1788,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
                 {
                     s_Log.Error($"These {readOnlyFeatures.Count()} features are read-only, aborting:");
 
-                    foreach (QuadriFeatureItem refLink in readOnlyFeatures)
+                    foreach (QuadriFeatureItem feature in readOnlyFeatures)
                     {
-                        s_Log.Error($"> '{refLink}' ({refLink.FeatureId})");
+                        s_Log.Error($"> '{feature}' ({feature.FeatureId})");
                     }
 
                     userLog.Error("One or more connected features are read-only, aborting. See log for details.");
@@ -2030,12 +2029,12 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             // Construct the full path to the task file
             FileInfo fi = new FileInfo(qm.FileName);
             string filename = Path.GetFileNameWithoutExtension(fi.Name);
-            string m_Path = Path.Combine(fi.DirectoryName, filename);
+            string basePath = Path.Combine(fi.DirectoryName, filename);
 
             // Get share dependencies
             ServerManagerInterface serverManager = ServerManagerFactory.Instance();
             ItemsToShare sharedItem =
-                serverManager.getShareDependencies(m_Path, qm.TaskTree.TaskManagerPtr, rootTaskTypeIds, null, null);
+                serverManager.getShareDependencies(basePath, qm.TaskTree.TaskManagerPtr, rootTaskTypeIds, null, null);
 
             QuadriFeatureQuery fq = new QuadriFeatureQuery(qm.ModelId);
             fq.SelectAll = false;
@@ -2151,9 +2150,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             if (qm == null)
                 return;
             string sysDir = AppDomain.CurrentDomain.BaseDirectory;
-            string srcFCFile = "QuadriDatabaseViewer.exe";
-            string sourceName = Path.Combine(sysDir, "_Internal", srcFCFile);
-            string destName = Path.Combine(sysDir, srcFCFile);
+            string viewerFile = "QuadriDatabaseViewer.exe";
+            string sourceName = Path.Combine(sysDir, "_Internal", viewerFile);
+            string destName = Path.Combine(sysDir, viewerFile);
             // The tool is copied next to the application before it starts. If the copy fails
             // because of an IOException, for example while the target is in use, the existing copy
             // is started instead.
@@ -2222,16 +2221,16 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView
             if (qm == null)
                 return;
             string sysDir = AppDomain.CurrentDomain.BaseDirectory;
-            string srcFCFile = Path.Combine(sysDir, "3rdParty\\Quadri\\qdumpBF2.exe");
+            string qdumpFile = Path.Combine(sysDir, "3rdParty\\Quadri\\qdumpBF2.exe");
             var inf = new FileInfo(qm.FileName);
 
             string filename = Path.GetFileNameWithoutExtension(inf.Name);
-            string m_Path = Path.Combine(inf.DirectoryName, filename);
-            string qdumpargs = "-a \"" + m_Path + "\"";
-            var proc = Process.Start(srcFCFile, qdumpargs);
+            string basePath = Path.Combine(inf.DirectoryName, filename);
+            string qdumpargs = "-a \"" + basePath + "\"";
+            var proc = Process.Start(qdumpFile, qdumpargs);
             // Waits up to five minutes (300000 ms) for the dump before opening its log.
             proc.WaitForExit(300000);
-            System.Diagnostics.Process.Start(m_Path + ".log");
+            System.Diagnostics.Process.Start(basePath + ".log");
         }
 
         /// <summary>
