@@ -150,7 +150,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer
                     var indexMap = taskDef.LastExecution?.ResultQuery?.GetTypeInstancesMapFromTypeQuery();
                     AddFeatureIds(indexMap, taskTypeId, ref data);
 
-                    var spatialObj = taskDef.LastExecution?.Properties.GetSelection("IFC_IfcRelContainedInSpatialStructure");       
+                    var spatialObj = taskDef.LastExecution?.Properties.GetSelection(ExplorerViewNodeBase.IfcContainedInSpatial);
                     if (spatialObj != null)
                     {
                         if (task.Model.RunQuery(spatialObj) is QuadriFeatureSet match)
@@ -160,7 +160,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer
                         }
                     }
 
-                    var referenceObj = taskDef.LastExecution?.Properties.GetSelection("IFC_IfcRelReferencedInSpatialStructure");
+                    var referenceObj = taskDef.LastExecution?.Properties.GetSelection(ExplorerViewNodeBase.IfcReferencedInSpatial);
                     if (referenceObj != null)
                     {
                         if (task.Model.RunQuery(referenceObj) is QuadriFeatureSet match)
@@ -170,7 +170,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer
                         }
                     }
 
-                    var voidsObj = taskDef.LastExecution?.Properties.GetSelection("IFC_IfcRelVoidsElement");
+                    var voidsObj = taskDef.LastExecution?.Properties.GetSelection(ExplorerViewNodeBase.IfcVoidsElement);
                     if (voidsObj != null)
                     {
                         if (task.Model.RunQuery(voidsObj) is QuadriFeatureSet match)
@@ -180,7 +180,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer
                         }
                     }
 
-                    var groupObj = taskDef.LastExecution?.Properties.GetSelection("IFC_IfcRelAssignsToGroup");
+                    var groupObj = taskDef.LastExecution?.Properties.GetSelection(ExplorerViewNodeBase.IfcAssignsToGroup);
                     if (groupObj != null)
                     {
                         if (task.Model.RunQuery(groupObj) is QuadriFeatureSet match)
@@ -315,9 +315,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer
             for (int i = LowerBound(data.FeatureTypeAndTaskType, (featureTypeId, int.MinValue)), count = data.FeatureTypeAndTaskType.Count; i < count; ++i)
             {
                 var pair = data.FeatureTypeAndTaskType[i];
-                var featureTypeId2 = pair.Item1;
+                var pairFeatureTypeId = pair.Item1;
                 var taskTypeId = pair.Item2;
-                if (featureTypeId2 != featureTypeId) break;
+                if (pairFeatureTypeId != featureTypeId) break;
                 entry.TaskTypeIds.Add(taskTypeId);
             }
 
