@@ -207,8 +207,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             get
             {
                 Cyvovo.Novapoint.Core.Binder binder = Novapoint.CurrentBinder;
-                int sortIndex = binder.Models.IndexOf(Model);
-                return sortIndex;
+                return binder.Models.IndexOf(Model);
             }
         }
 

@@ -59,8 +59,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                     return "";
 
                 ObjectInfoProvider objectInfoProvider = ApplicationBase.Instance.ObjectInfoProvider;
-                string displayText = objectInfoProvider.GetObjectName(NetElementItem);
-                return displayText;
+                return objectInfoProvider.GetObjectName(NetElementItem);
             }
         }
 

@@ -82,9 +82,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 if (QuadriRefLinkPart == null) return "";
 
                 ObjectInfoProvider infoProvider = ApplicationBase.Instance.ObjectInfoProvider;
-                string objectName = infoProvider.GetObjectName(QuadriRefLinkPart);
-
-                return objectName;
+                return infoProvider.GetObjectName(QuadriRefLinkPart);
             }
         }
 

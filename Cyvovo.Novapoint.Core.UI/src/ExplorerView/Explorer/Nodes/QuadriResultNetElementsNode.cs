@@ -78,11 +78,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                     {
                         for (int i = 0, count = m_netElementSet.Count; i < count; i++)
                         {
-                            QuadriNetElementItem x = m_netElementSet.GetItem(i);
-                            if (x != null)
+                            QuadriNetElementItem netElement = m_netElementSet.GetItem(i);
+                            if (netElement != null)
                             {
-                                QuadriNetElementItem newItem = x;
-                                QuadriNetElementItemNode newNode = new QuadriNetElementItemNode(newItem, Owner);
+                                QuadriNetElementItemNode newNode = new QuadriNetElementItemNode(netElement, Owner);
                                 m_Children.Add(newNode);
                             }
                         }

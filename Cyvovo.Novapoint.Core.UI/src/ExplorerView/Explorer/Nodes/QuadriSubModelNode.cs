@@ -189,8 +189,6 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       
       private void GenerateChildren()
       {
-         Guid QuadriSubModelGUID = SubModel.GUID;
-
          // Which children exist depends on the owner's view settings when they are generated; a
          // later change to the settings only shows after RefreshChildren.
          if (Owner.ViewSettings.ShowFeatures)
@@ -223,8 +221,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       {
          get
          {
-            string model = Resources.QuadriModelNodeToolTipQuadriModel+ Environment.NewLine;
-            return model;
+            return Resources.QuadriModelNodeToolTipQuadriModel + Environment.NewLine;
          }
       }
       private static void RegisterActions()

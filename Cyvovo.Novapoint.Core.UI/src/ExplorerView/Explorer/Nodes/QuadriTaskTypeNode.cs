@@ -116,8 +116,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         /// </summary>
         public override System.ComponentModel.BindingList<ExplorerViewNodeBase> GetChildren()
         {
-            BindingList<ExplorerViewNodeBase> children = new BindingList<ExplorerViewNodeBase>();
-            return children;
+            return new BindingList<ExplorerViewNodeBase>();
         }
         /// <summary>
         /// Items with no model count as local.
