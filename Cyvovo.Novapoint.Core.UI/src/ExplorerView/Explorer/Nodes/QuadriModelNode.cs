@@ -147,7 +147,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                 Images.Add(ImageQuadriModelShared, svgHelper.ConvertSvgToBitmap_FromResource("ExplorerBinderDataSetCloud_svg", ConfigurationResources.ExplorerBinderDataSetCloud_svg, s_ImageSize.Width, s_ImageSize.Height));
             }
             if (!Images.Keys.Contains(ImageQuadriModelReference))
-                Images.Add(ImageQuadriModelReference, (Image)(ConfigurationResources.model_referencetype_link_16));
+                Images.Add(ImageQuadriModelReference, ConfigurationResources.model_referencetype_link_16);
             if (!Images.Keys.Contains(ImageQuadriModelSharedInactive))
             {
                 BaseSvgImageHelper svgHelper = BaseSvgImageHelper.Create();

@@ -112,7 +112,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
                      // empty set; later features of the same type are appended to it.
                      if (!lFeatureTypeAndFeatures.ContainsKey(featureItem.FeatureType))
                      {
-                        QuadriFeatureSet lFeatureSet = ((QuadriFeatureSet)m_featureSet.Project.GetEmptyFeatureSet());
+                        QuadriFeatureSet lFeatureSet = m_featureSet.Project.GetEmptyFeatureSet();
                         lFeatureSet.AddItem(featureItem);
                         lFeatureTypeAndFeatures.Add(featureItem.FeatureType, lFeatureSet);
                      }

@@ -48,13 +48,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       }
       private void RegisterEventHandlers()
       {
-         Binder binder = (Binder)Novapoint.CurrentBinder;
+         Binder binder = Novapoint.CurrentBinder;
          if (binder != null) binder.ActiveModelChanged += ActiveModelChanged;
       }
 
       private void UnRegisterEventHandlers()
       {
-         Binder binder = (Binder)Novapoint.CurrentBinder;
+         Binder binder = Novapoint.CurrentBinder;
          if (binder != null) binder.ActiveModelChanged -= ActiveModelChanged;
       }
       private void Model_TaskModelReloaded(object sender, EventArgs e)
@@ -79,21 +79,21 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
          RegisterImages();
          // Images is shared by all node types, so each key is added only once to avoid a
          // duplicate-key exception.
-         if (!Enumerable.Contains(ExplorerViewNodeBase.Images.Keys, ImageQuadriModel))
+         if (!ExplorerViewNodeBase.Images.Keys.Contains(ImageQuadriModel))
          {
             BaseSvgImageHelper lHelper = BaseSvgImageHelper.Create();
             ExplorerViewNodeBase.Images.Add(ImageQuadriModel, lHelper.ConvertSvgToBitmap_FromResource("QuickBarSingleUserModel_svg", ConfigurationResources.QuickBarSingleUserModel_svg, ExplorerViewNodeBase.s_ImageSize.Width, ExplorerViewNodeBase.s_ImageSize.Height));
          }
-         if (!Enumerable.Contains(ExplorerViewNodeBase.Images.Keys, ImageQuadriModelShared))
+         if (!ExplorerViewNodeBase.Images.Keys.Contains(ImageQuadriModelShared))
          {
             BaseSvgImageHelper lHelper = BaseSvgImageHelper.Create();
             ExplorerViewNodeBase.Images.Add(ImageQuadriModelShared, lHelper.ConvertSvgToBitmap_FromResource("ExplorerBinderDataSetCloud_svg", ConfigurationResources.ExplorerBinderDataSetCloud_svg, ExplorerViewNodeBase.s_ImageSize.Width, ExplorerViewNodeBase.s_ImageSize.Height));
          }
-         if (!Enumerable.Contains(ExplorerViewNodeBase.Images.Keys, ImageQuadriModelReference))
+         if (!ExplorerViewNodeBase.Images.Keys.Contains(ImageQuadriModelReference))
          {
             ExplorerViewNodeBase.Images.Add(ImageQuadriModelReference, ConfigurationResources.model_referencetype_link_16);
          }
-         if (!Enumerable.Contains(ExplorerViewNodeBase.Images.Keys, ImageQuadriModelSharedInactive))
+         if (!ExplorerViewNodeBase.Images.Keys.Contains(ImageQuadriModelSharedInactive))
          {
             BaseSvgImageHelper lHelper = BaseSvgImageHelper.Create();
             ExplorerViewNodeBase.Images.Add(ImageQuadriModelSharedInactive, lHelper.ConvertSvgToBitmap_FromResource("ExplorerBinderDataSetCloud_inactive_svg", ConfigurationResources.ExplorerBinderDataSetCloud_inactive_svg, ExplorerViewNodeBase.s_ImageSize.Width, ExplorerViewNodeBase.s_ImageSize.Height));

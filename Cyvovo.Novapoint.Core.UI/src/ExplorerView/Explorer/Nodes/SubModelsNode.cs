@@ -173,7 +173,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             {
                 // The model is taken from the first sub-model. An empty or null list gives a null
                 // model, and that only matches when there is no active model.
-                QuadriModel model = SubModels != null ? SubModels.Count > 0 ? ((QuadriBase)SubModels[0]).Model : null : null;
+                QuadriModel model = SubModels != null ? SubModels.Count > 0 ? SubModels[0].Model : null : null;
                 return model == ApplicationBase.DataManager.ActiveModel;
             }
         }

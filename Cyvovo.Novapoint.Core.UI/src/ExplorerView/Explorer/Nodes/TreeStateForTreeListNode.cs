@@ -51,7 +51,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         {
             // The first-column text is the only identity used on restore, so a renamed node loses
             // its saved state.
-            stateNode.Text = node.GetDisplayText(default(int));
+            stateNode.Text = node.GetDisplayText(0);
             stateNode.Expanded = node.Expanded;
         }
 
@@ -94,7 +94,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             int iStartFind = 0;
             foreach (TreeListNode child in node.Nodes)
             {
-                int iFoundIndex = stateNode.Children.FindIndex(child.GetDisplayText(default(int)), iStartFind);
+                int iFoundIndex = stateNode.Children.FindIndex(child.GetDisplayText(0), iStartFind);
                 TreeStateNode childStateNode = null;
                 if (iFoundIndex >= 0 && iFoundIndex < stateNode.Children.Count)
                     childStateNode = stateNode.Children[iFoundIndex];
@@ -133,7 +133,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             else if (null == node || null == stateNode)
                 return false;
             else
-                return 0 == String.Compare(node.GetDisplayText(default(int)), stateNode.Text);
+                return 0 == String.Compare(node.GetDisplayText(0), stateNode.Text);
         }
 
         public List<TreeStateNode> CurrentTreeState => m_Nodes;
