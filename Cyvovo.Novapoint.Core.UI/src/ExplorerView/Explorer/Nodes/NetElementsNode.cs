@@ -276,13 +276,13 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             {
                 int count = 0;
 
-                IObjectSet refLinkSet = ApplicationBase.DataManager.RunQueryInMemory(NetElementsQuery);
-                if (refLinkSet != null)
+                IObjectSet netElementSet = ApplicationBase.DataManager.RunQueryInMemory(NetElementsQuery);
+                if (netElementSet != null)
                 {
-                    count = refLinkSet.Count;
+                    count = netElementSet.Count;
 
                     // The query result is disposed here because only its Count is needed.
-                    IDisposable disposable = refLinkSet as IDisposable;
+                    IDisposable disposable = netElementSet as IDisposable;
                     if (disposable != null)
                         disposable.Dispose();
                 }

@@ -184,9 +184,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
       // is rebuilt.
       if (Owner is VirtualExplorerTreeList tree)
       {
-        string cachedMesssage = tree.ToolTipCache.GetMessage(this);
-        if (!String.IsNullOrEmpty(cachedMesssage))
-          return cachedMesssage;
+        string cachedMessage = tree.ToolTipCache.GetMessage(this);
+        if (!String.IsNullOrEmpty(cachedMessage))
+          return cachedMessage;
       }
 
       StringBuilder tooltipBuilder = new StringBuilder();

@@ -195,8 +195,8 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
         {
             get
             {
-                if (Tag is QuadriNetElementItem featureItem)
-                    return GetToolTip(featureItem);
+                if (Tag is QuadriNetElementItem netElement)
+                    return GetToolTip(netElement);
 
                 return string.Empty;
             }

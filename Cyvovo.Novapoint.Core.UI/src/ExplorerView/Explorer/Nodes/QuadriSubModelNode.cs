@@ -237,24 +237,24 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
          get
          {
             // Categories not named in the switch keep the plain model icon.
-            string path = QuadriSubModelNode.ImageQuadriModel;
+            string imageName = QuadriSubModelNode.ImageQuadriModel;
             switch (SubModel.Model.Category)
             {
                case QuadriModelCategory.Normal:
-                  path = QuadriSubModelNode.ImageQuadriModel;
+                  imageName = QuadriSubModelNode.ImageQuadriModel;
                   break;
                case QuadriModelCategory.Server:
                   IModel lActiveModel = ApplicationBase.DataManager.ActiveModel;
                   // A shared model uses the active icon only while it is the active model;
                   // otherwise it uses the inactive variant.
-                  path = lActiveModel == SubModel.Model ? QuadriSubModelNode.ImageQuadriModelShared :
+                  imageName = lActiveModel == SubModel.Model ? QuadriSubModelNode.ImageQuadriModelShared :
                      QuadriSubModelNode.ImageQuadriModelSharedInactive;
                   break;
                case QuadriModelCategory.Reference:
-                  path = QuadriSubModelNode.ImageQuadriModelReference;
+                  imageName = QuadriSubModelNode.ImageQuadriModelReference;
                   break;
             }
-            return path;
+            return imageName;
          }
       }
    }

@@ -18,10 +18,10 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             RegisterImages();
 
             // Images is shared across node types, so the key is checked first and added only once.
-            if (!ExplorerViewNodeBase.Images.Keys.Contains(ImageUndloadedModel))
+            if (!ExplorerViewNodeBase.Images.Keys.Contains(ImageUnloadedModel))
             {
                 Cyvovo.Core.UI.Utils.BaseSvgImageHelper svgImageHelper = Cyvovo.Core.UI.Utils.BaseSvgImageHelper.Create();
-                ExplorerViewNodeBase.Images.Add(ImageUndloadedModel, svgImageHelper.ConvertSvgToBitmap_FromResource(
+                ExplorerViewNodeBase.Images.Add(ImageUnloadedModel, svgImageHelper.ConvertSvgToBitmap_FromResource(
                     "ExplorerBinderDataSetSingleUser_inactive_svg",
                     Cyvovo.Novapoint.Core.ConfigurationResources.ExplorerBinderDataSetSingleUser_inactive_svg,
                     s_ImageSize.Width,
@@ -49,9 +49,9 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Explorer.Nodes
             }
         }
 
-        public override String ImageKey => ImageUndloadedModel;
+        public override String ImageKey => ImageUnloadedModel;
 
-        public const String ImageUndloadedModel = "quadri_model_unloaded_16";
+        public const String ImageUnloadedModel = "quadri_model_unloaded_16";
 
         public override String ToolTip => string.Empty;
 
