@@ -21,7 +21,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Actions
             m_wrappedId = wrappedId;
         }
 
-        public ActionBase WrapperAction
+        public ActionBase WrappedAction
         {
             get
             {
@@ -43,7 +43,7 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Actions
 
         public override bool IsAllowedToRun(object target)
         {
-            ActionBase action = WrapperAction;
+            ActionBase action = WrappedAction;
             // While the wrapped action is not registered, this action is never allowed to run.
             if (action == null)
                 return false;
@@ -52,32 +52,32 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Actions
 
         public override void Execute()
         {
-            ActionBase action = WrapperAction;
+            ActionBase action = WrappedAction;
             if (action != null)
                 action.Execute();
         }
 
         public override void Execute(object target)
         {
-            WrapperAction?.Execute(ConvertToStandardTarget(target));
+            WrappedAction?.Execute(ConvertToStandardTarget(target));
         }
 
         public override string Text
         {
             // Getters always read from the wrapped action and return null while it is not found.
-            get => WrapperAction?.Text;
+            get => WrappedAction?.Text;
             set => base.Text = value;
         }
 
         public override SuperToolTip SuperToolTip
         {
-            get => WrapperAction?.SuperToolTip;
+            get => WrappedAction?.SuperToolTip;
             set => base.SuperToolTip = value;
         }
 
         public override string ToolTip
         {
-            get => WrapperAction?.ToolTip;
+            get => WrappedAction?.ToolTip;
             set => base.ToolTip = value;
         }
 
@@ -93,21 +93,21 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Actions
             // dropped: [tuple of 3 features, x] gives [f2, f1, f0, x].
             if (target is List<object> targetList)
             {
-                List<object> expectedTarget = new List<object>();
+                List<object> convertedTargets = new List<object>();
                 foreach (var itemTarget in targetList)
                 {
-                    var expect = ConvertSingleTarget(itemTarget);
-                    if (expect != null)
+                    var converted = ConvertSingleTarget(itemTarget);
+                    if (converted != null)
                     {
-                        if (expect is List<object> expectedList)
-                            expectedTarget.AddRange(expectedList);
+                        if (converted is List<object> convertedList)
+                            convertedTargets.AddRange(convertedList);
                         else
-                            expectedTarget.Add(expect);
+                            convertedTargets.Add(converted);
                     }
 
                 }
 
-                result = expectedTarget;
+                result = convertedTargets;
             }
             else
                 result = ConvertSingleTarget(target);
@@ -130,11 +130,11 @@ namespace Cyvovo.Novapoint.Core.UI.ExplorerView.Actions
                 if (featureSet.Count == 0)
                     return null;
 
-                var target2 = new List<object>(featureSet.Count);
+                var features = new List<object>(featureSet.Count);
                 // Walks from the last index down, so items come out in reverse index order.
                 for (Int32 iFeature = featureSet.Count - 1; iFeature >= 0; iFeature--)
-                    target2.Add(featureSet.GetItemFromIndex(iFeature));
-                return target2;
+                    features.Add(featureSet.GetItemFromIndex(iFeature));
+                return features;
             }
 
             return target;
